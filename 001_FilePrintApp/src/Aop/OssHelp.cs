@@ -1,0 +1,303 @@
+using Aliyun.OSS;
+using LogTools;
+using Newtonsoft.Json;
+using System;
+using System.IO;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using Elnonex.AutoPrint.Veltevik.Core;
+using Elnonex.AutoPrint.Veltevik.Core.Entitys;
+using Elnonex.AutoPrint.Veltevik.Core.VO;
+
+namespace FilePrintApp.Aop
+{
+    /// <summary>
+    /// Holds the storage settings as shared static state; every download uses whatever LoadOssParm
+    /// last stored.
+    /// </summary>
+    public class OssHelp
+    {
+        /// <summary>
+        /// OSSAccessKeyID
+        /// </summary>
+        public static string AccessKeyID = "";
+        /// <summary>
+        ///  OSSAccessKeyScrect
+        /// </summary>
+        public static string AccessKeyScrect = "";
+        /// <summary>
+        /// OSSBucketName
+        /// </summary>
+        public static string OssFileBucketName = "";
+        /// <summary>
+        /// OSS EndPort
+        /// </summary>
+        public static string EndPortAddress = "";
+
+        /// <summary>
+        /// 订阅开关
+        /// </summary>
+        public static bool Loak = true;
+        /// <summary>
+        /// 加载配置
+        /// </summary>
+        /// <returns></returns>
+        public static bool LoadOssParm()
+        {
+            // Posted without a token, unlike the topic calls below.
+            string url = "api/Base/GetOssStoreConfig";
+            var content = ClientHelp.TryPostAsync(url, "", "").Result;
+            ApiResult<string> mc = JsonHelper.ToObject<ApiResult<string>>(content);
+            // On a non-zero code or empty data the four settings keep their previous values, yet
+            // the method still returns true.
+            if (mc.Code == 0 && !string.IsNullOrEmpty(mc.Data))
+            {
+                // The payload arrives AES-encrypted and holds OssConfig as JSON.
+                string sData = AESHelper.Decrypt(mc.Data);
+                var obj = JsonConvert.DeserializeObject<OssConfig>(sData);
+                AccessKeyID = obj.AccessKeyID;
+                AccessKeyScrect = obj.AccessKeyScrect;
+                OssFileBucketName = obj.OssFileBucketName;
+                EndPortAddress = obj.EndPortAddress;
+            }
+            return true;
+        }
+       
+        /// <summary>
+        /// 保存在本地的文件名
+        /// </summary>
+        /// <param name="obj"></param>
+        /// <returns></returns>
+        public static string DownFileName(T_OssStoreFilesObject obj)
+        {
+            // Joins key, upload time and original name with '#', e.g. key "k1" and name "r.docx"
+            // give "k1#<time>#r.docx".
+            return string.Format("{0}#{1}#{2}", obj.OssFileObjectKey, obj.UploadTime.ToString("yyyyMMddhhmmss"), obj.FileName);
+        }
+
+        /// <summary>
+        /// 下载本地
+        /// </summary>
+        /// <param name="OssFileObjectKey"></param>
+        /// <param name="fileName"></param>
+        /// <returns></returns>
+        public static bool OssDownFile(string OssFileObjectKey, string fileName)
+        {
+            try
+            {
+                // The trailing separator stops a sibling folder such as "Down2" from passing the
+                // prefix test for "Down".
+                string baseDir = Path.GetFullPath(ConfigHelper.DownloadPath).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
+                string fullPath = Path.GetFullPath(ConfigHelper.DownloadPath + @"\" + fileName);
+                // Rejects names that resolve outside the download folder, e.g. one beginning with
+                // "..\".
+                if (!fullPath.StartsWith(baseDir, StringComparison.OrdinalIgnoreCase))
+                {
+                    Logger.Error(string.Format("[{0}]下载失败!Key[{1}]", fileName, OssFileObjectKey));
+                    return false;
+                }
+                OssClient client = new OssClient(EndPortAddress, AccessKeyID, AccessKeyScrect);
+                if (client != null)
+                {
+                    using (var result = client.GetObject(OssFileBucketName, OssFileObjectKey).Content)
+                    {
+                        byte[] buffer = new byte[1024];
+                        // The folder is created only after the object has been fetched, so a
+                        // failed fetch leaves nothing on disk.
+                        if (!System.IO.Directory.Exists(ConfigHelper.DownloadPath))
+                        {
+                            System.IO.Directory.CreateDirectory(ConfigHelper.DownloadPath);
+                        }
+                        // OpenOrCreate writes over an existing file from the start without
+                        // truncating it first.
+                        FileStream fs = System.IO.File.Open(fullPath, FileMode.OpenOrCreate);
+                        int i = 0;
+                        while ((i = result.Read(buffer, 0, 1024)) != 0)
+                        {
+                            fs.Write(buffer, 0, i);
+                        }
+                        fs.Close();
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                // Any failure, including a missing object or bad credentials, is logged and
+                // reported as false rather than thrown.
+                Logger.Error(string.Format("[{0}]下载失败!Key[{1}]", fileName, OssFileObjectKey));
+                Logger.Error(ex.InnerException);
+                return false;
+            }
+            return true;
+        }
+
+        
+        /// <summary>
+        /// 订阅逻辑 暂时不管其他的，先订阅上传，下载
+        /// </summary>
+        public static void Subscribe(CurrentUser user)
+        {
+            // Loak set to false turns subscription off entirely.
+            if (!Loak)
+            {
+                return;
+            }
+            if (!string.IsNullOrEmpty(user.OrgInfoId))
+            {
+                if (SoftUpdate.MqttConnect("PC_" + user.OrgInfoId))
+                {
+                    SubscribeAll(user);
+                }
+                else
+                {
+                    
+                    // A failed connect calls this method again at once, so it returns only after a
+                    // connection succeeds or Loak becomes false.
+                    Subscribe(user);
+                }
+            }
+            
+        }
+
+       
+        /// <summary>
+        /// 订阅服务
+        /// </summary>
+        /// <param name="user"></param>
+        private static void SubscribeAll(CurrentUser user)
+        {
+            // A failure restarts from the upload topic, so the delete topic is attempted only
+            // after upload succeeds, and the method returns only once both succeed.
+            if (!SubscribeUpLoad(user))
+            {
+                SubscribeAll(user);
+            }
+            if (!SubscribeDelete(user))
+            {
+                SubscribeAll(user);
+            }
+        }
+        /// <summary>
+        /// 上传刷新
+        /// </summary>
+        /// <param name="user"></param>
+        /// <returns></returns>
+        private static bool SubscribeUpLoad(CurrentUser user)
+        {
+            string message = string.Empty;
+            string sTopicsName = string.Empty;
+            string sClientID = "PC_" + user.OrgInfoId;
+            // Topic is "Org" plus the id with hyphens removed, then "/OSSFile.UpLoad"; the client
+            // id keeps the hyphens.
+            sTopicsName = "Org" + user.OrgInfoId.Replace("-", "") + "/" + "OSSFile.UpLoad";
+            // A topic the server already reports as subscribed counts as success and is not added
+            // again.
+            if (!IsSubscribeVaild(sTopicsName, ref message))
+            {
+                // The handler may replace the topic name by ref; an empty name afterwards counts
+                // as failure.
+                SoftUpdate.OnWJSCMessageProccess(user.OrgInfoId, ref sTopicsName);
+            }
+            else
+            {
+                return true;
+            }
+            if (!string.IsNullOrEmpty(sTopicsName))
+            {
+                string sResult = AddSubscribe(sTopicsName, sClientID, ref message);
+                // AddSubscribe returns an empty string on any failure, so only a non-empty reply
+                // means success.
+                return string.IsNullOrEmpty(sResult) ? false : true;
+            }
+            return false;
+        }
+        /// <summary>
+        /// 删除刷新
+        /// </summary>
+        /// <param name="user"></param>
+        /// <returns></returns>
+        private static bool SubscribeDelete(CurrentUser user)
+        {
+            string message = string.Empty;
+            string sTopicsName = string.Empty;
+            string sClientID = "PC_" + user.OrgInfoId;
+            sTopicsName = "Org" + user.OrgInfoId.Replace("-", "") + "/" + "OSSFile.Delete";
+            if (!IsSubscribeVaild(sTopicsName, ref message))
+            {
+                // Same flow as the upload topic, with the delete handler.
+                SoftUpdate.OnDeleteMessageProccess(user.OrgInfoId, ref sTopicsName);
+            }else
+            {
+                return true;
+            }
+            if (!string.IsNullOrEmpty(sTopicsName))
+            {
+               string sResult=  AddSubscribe(sTopicsName, sClientID, ref message);
+                return string.IsNullOrEmpty(sResult) ?false:true;
+            }
+            return false;
+        }
+
+        
+    
+
+        /// <summary>
+        /// 检查服务状态
+        /// </summary>
+        /// <param name="sTopicsName"></param>
+        /// <param name="sMessage"></param>
+        /// <returns></returns>
+        private static bool IsSubscribeVaild(string sTopicsName, ref string sMessage)
+        {
+            string url = "api/T_Topic_SubStatusRecords/IsTopicSubscribedVaild";
+            T_Topic_SubStatusRecords record = new T_Topic_SubStatusRecords() { TopicName = sTopicsName };
+            var content = ClientHelp.TryPostAsync(url, record, ConfigHelper.Token).Result;
+            ApiResult<bool> mc = JsonHelper.ToObject<ApiResult<bool>>(content);
+            // A non-zero code yields false with the server message, the same as an unsubscribed
+            // topic.
+            if (mc.Code == 0)
+            {
+                sMessage = string.Empty;
+                return mc.Data;
+            }
+            sMessage = mc.Message;
+            return false;
+        }
+        /// <summary>
+        /// 订阅服务追加
+        /// </summary>
+        /// <param name="sTopicsName"></param>
+        /// <param name="sMessage"></param>
+        /// <returns></returns>
+        private static string AddSubscribe(string  sTopicsName,string sClientID, ref string sMessage)
+        {
+            string url = "api/T_Topic_SubStatusRecords/Add";
+            T_Topic_SubStatusRecords record = new T_Topic_SubStatusRecords() { TopicName = sTopicsName,ClientID= sClientID };
+            var content = ClientHelp.TryPostAsync(url, record, ConfigHelper.Token).Result;
+            ApiResult<string> mc = JsonHelper.ToObject<ApiResult<string>>(content);
+            if (mc.Code == 0)
+            {
+                sMessage = string.Empty;
+                return mc.Data;
+            }
+            sMessage = mc.Message;
+            return string.Empty;
+        }
+
+        #region  通知下载窗口
+        public static event             EventHandler        DownHandler;
+        /// <summary>
+        /// 推送显示
+        /// </summary>
+        public static void Down()
+        {
+            if (DownHandler!=null)
+            {
+                // Raised with null sender and null arguments, so handlers must not read either.
+                DownHandler.Invoke(null, null);
+            }
+        }
+
+        #endregion
+    }
+}
