@@ -78,4 +78,9 @@ namespace Fentato.ZqbSystem.WorkUnit.DataCore
 
     }
 
+    /// <summary>
+    /// 消息处理委托
+    /// </summary>
+    public delegate void SoftIssueMessageProccessEventsHandler(object sender, SoftIssueMessageProccessEvents e);
+
 }

@@ -109,4 +109,9 @@ namespace Fentato.ZqbSystem.WorkUnit.DataCore
 
     }
 
+    /// <summary>
+    /// 消息处理委托
+    /// </summary>
+    public delegate void SoftUpdateMessageProccessEventsHandler(object sender, SoftUpdateMessageProccessEvents e);
+
 }

@@ -624,7 +624,7 @@ namespace Fentato.ZqbSystem.WorkUnit.DataCore
                         }
                         break;
                     }
-                case MqttContract.MessageProccessEvents.PUBLISH:
+                case MqttContract.MessageProccessEvents.RECVMSG:
                     {
                         break;
                     }

@@ -2,9 +2,8 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.ServiceProcess;
-using System.Windows.Forms;
 
-namespace FilePrintApp.Aop
+namespace Fentato.ZqbSystem.WorkUnit.DataCore.Helper
 {
     /// <summary>
     /// Process and service lookups match names without regard to case.

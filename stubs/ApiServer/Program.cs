@@ -1,0 +1,1 @@
+ApiServer.Create(args).Run();
