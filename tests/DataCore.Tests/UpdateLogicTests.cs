@@ -142,7 +142,7 @@ namespace DataCore.Tests
         [Theory]
         [InlineData("命令行少了输入参数", "{}", "MyApp", "MyAppSetup")]
         [InlineData("请在命令行输入应用程序的安装路径", "{\"UpdateType\":1}", "MyApp", "MyAppSetup", "down")]
-        [InlineData("Invalid", "{not json", "MyApp", "MyAppSetup", "down")]
+        [InlineData("命令行输入应用程序版本升级参数少了", "{not json", "MyApp", "MyAppSetup", "down")]
         public void InitRefusesBadArguments(string sExpected, params string[] args)
         {
             Assert.False(Init(args));

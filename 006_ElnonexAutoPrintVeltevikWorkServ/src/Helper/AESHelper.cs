@@ -23,7 +23,7 @@ namespace Elnonex.AutoPrint.Veltevik.WorkService.DataCore.Helper
 
         public static string Decrypt(this string sCipherText)
         {
-            if (string.IsNullOrEmpty(sCipherText))
+            if (sCipherText.Length == 0)
             {
                 return string.Empty;
             }

@@ -8,11 +8,18 @@ namespace Elnonex.AutoPrint.Veltevik.WorkService.DataCore.Helper
     public static class JsonHelper
     {
         /// <summary>
-        /// JSON 文本转为对象
+        /// JSON 文本转为对象，文本无法解析时返回默认值
         /// </summary>
         public static T ToObject<T>(this string sJson)
         {
-            return JsonConvert.DeserializeObject<T>(sJson);
+            try
+            {
+                return JsonConvert.DeserializeObject<T>(sJson);
+            }
+            catch (JsonException)
+            {
+                return default(T);
+            }
         }
 
         /// <summary>
