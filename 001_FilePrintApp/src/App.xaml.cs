@@ -7,7 +7,7 @@ namespace FilePrintApp
     using System.Linq;
     using System.Windows.Threading;
     using FilePrintApp.Aop;
-    using FilePrintApp.Aop.LogTools;
+    using LogTools;
 
     /// <summary>
     /// Interaction logic for App.xaml

@@ -49,8 +49,8 @@ namespace FilePrintApp
             this.lblHead.Content = string.Format("{0}二维码", user.OrgInfoName);
             this.lblPh.Content = string.Format("客服电话:{0}", user.Phone);
             this.lblHead.Content = user.OrgInfoName;
-            this.imgWX.Source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(QRCodeHelper.Generate5(ConfigHelper.WXQr, 300, 300, FilePrintApp.Resources.Logo).GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
-            this.imgDD.Source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(QRCodeHelper.Generate5(ConfigHelper.DDQr, 300, 300, FilePrintApp.Resources.Logo).GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            this.imgWX.Source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(QRCodeHelper.Generate5(ConfigHelper.WXQr, 300, 300, Properties.Resources.Logo).GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            this.imgDD.Source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(QRCodeHelper.Generate5(ConfigHelper.DDQr, 300, 300, Properties.Resources.Logo).GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
         }
 
         /// <summary>
@@ -108,9 +108,9 @@ namespace FilePrintApp
         /// </summary>
         private void CombinImage3()
         {
-            System.Drawing.Image image3 = FilePrintApp.Resources.bg;
-            System.Drawing.Image image4 = QRCodeHelper.Generate5(ConfigHelper.WXQr, 300, 300, FilePrintApp.Resources.WX);
-            System.Drawing.Image image5 = QRCodeHelper.Generate5(ConfigHelper.DDQr, 300, 300, FilePrintApp.Resources.DD);
+            System.Drawing.Image image3 = Properties.Resources.bg;
+            System.Drawing.Image image4 = QRCodeHelper.Generate5(ConfigHelper.WXQr, 300, 300, Properties.Resources.WX);
+            System.Drawing.Image image5 = QRCodeHelper.Generate5(ConfigHelper.DDQr, 300, 300, Properties.Resources.DD);
             System.Drawing.Graphics graphics3 = System.Drawing.Graphics.FromImage(image3);
             graphics3.DrawImage(image3, 0, 0, image3.Width, image3.Height);
             graphics3.DrawImage(image4, image3.Width - 320-10, image3.Height - 450, 300, 300);

@@ -18,5 +18,11 @@ namespace Elnonex.AutoPrint.Veltevik.Core.Entitys
         public DateTime UploadTime { get; set; }
 
         public int ReadTimes { get; set; }
+
+        public long FileSize { get; set; }
+
+        public string UpLoadUserName { get; set; }
+
+        public string UpLoadUserPhone { get; set; }
     }
 }

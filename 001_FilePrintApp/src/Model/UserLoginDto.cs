@@ -1,0 +1,12 @@
+namespace FilePrintApp.Model
+{
+    /// <summary>
+    /// 账号登录的请求参数
+    /// </summary>
+    public class UserLoginDto
+    {
+        public string Phone { get; set; }
+
+        public string Password { get; set; }
+    }
+}
