@@ -1,6 +1,6 @@
 // Stand-in for the Windows API Code Pack's file dialog (Microsoft.WindowsAPICodePack.Dialogs.CommonOpenFileDialog),
 // which NuGet does not serve here. Only the members that the project calls; the dialog is handed on to
-// WPF's own Microsoft.Win32.OpenFolderDialog (folder picker) or OpenFileDialog.
+// WPF's own folder dialog, Microsoft.Win32.OpenFolderDialog.
 using Microsoft.Win32;
 
 namespace Microsoft.WindowsAPICodePack.Dialogs
@@ -21,23 +21,11 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
 
         public CommonFileDialogResult ShowDialog()
         {
-            if (IsFolderPicker)
+            var folderDialog = new OpenFolderDialog { InitialDirectory = InitialDirectory };
+            if (folderDialog.ShowDialog() == true)
             {
-                var folderDialog = new OpenFolderDialog { InitialDirectory = InitialDirectory };
-                if (folderDialog.ShowDialog() == true)
-                {
-                    FileName = folderDialog.FolderName;
-                    return CommonFileDialogResult.Ok;
-                }
-            }
-            else
-            {
-                var fileDialog = new OpenFileDialog { InitialDirectory = InitialDirectory };
-                if (fileDialog.ShowDialog() == true)
-                {
-                    FileName = fileDialog.FileName;
-                    return CommonFileDialogResult.Ok;
-                }
+                FileName = folderDialog.FolderName;
+                return CommonFileDialogResult.Ok;
             }
             return CommonFileDialogResult.Cancel;
         }

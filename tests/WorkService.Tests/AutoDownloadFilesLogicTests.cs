@@ -28,7 +28,8 @@ namespace WorkService.Tests
 
         private List<T_OssStoreFilesObject> Records
         {
-            get => File.ReadAllText(Path.Combine(_standIn.DataFolder, "records.json")).ToObject<List<T_OssStoreFilesObject>>();
+            // Empty while the stand-in rewrites the file.
+            get => File.ReadAllText(Path.Combine(_standIn.DataFolder, "records.json")).ToObject<List<T_OssStoreFilesObject>>() ?? new();
             set => File.WriteAllText(Path.Combine(_standIn.DataFolder, "records.json"), value.Encode());
         }
 

@@ -28,7 +28,7 @@ namespace FilePrintApp.Aop
         public static event EventHandler DeleteHandler;
 
         /// <summary>
-        /// 连接Broker（配置 MqttBroker、MqttPort），并登记消息处理
+        /// 连接Broker（配置 MqttBroker、MqttPort），并登记消息处理；保留会话，Broker 记住该客户端已订阅的主题（OssHelp 对服务端记为已订阅的主题不再订阅）
         /// </summary>
         public static bool MqttConnect(string sClientID)
         {
@@ -37,7 +37,7 @@ namespace FilePrintApp.Aop
             client.RegisterMessageProccessEvents(OnMessageProccess, null);
             if (client.Init(ConfigHelper.GetAppConfig("MqttBroker"), int.Parse(ConfigHelper.GetAppConfig("MqttPort")), false, 0, 1,
                     MqttContract.DataType.StringType, ref sMessage)
-                && client.Connect(sClientID, "", "", true, 60, ref sMessage))
+                && client.Connect(sClientID, "", "", false, 60, ref sMessage))
             {
                 return true;
             }

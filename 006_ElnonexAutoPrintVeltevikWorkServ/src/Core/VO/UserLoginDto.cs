@@ -1,4 +1,4 @@
-namespace FilePrintApp.Model
+namespace Elnonex.AutoPrint.Veltevik.Core.VO
 {
     /// <summary>
     /// 账号登录的请求参数
