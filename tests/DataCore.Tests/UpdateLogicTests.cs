@@ -139,6 +139,26 @@ namespace DataCore.Tests
             Assert.Empty(Directory.GetFileSystemEntries(_appDir));
         }
 
+        /// <summary>A window's thread: what is posted to it waits until the blocked thread is free.</summary>
+        private sealed class WindowContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state) { }
+        }
+
+        [Fact]
+        public void InitCompletesOnAWindowsThread()
+        {
+            bool bInit = false;
+            var window = new Thread(() =>
+            {
+                SynchronizationContext.SetSynchronizationContext(new WindowContext());
+                bInit = Init(Release(1, "MyAppUpdate.zip", "MyAppUpdate.zipK4", 1), "MyApp", "MyAppSetup", _downloadDir, _appDir);
+            }) { IsBackground = true };
+            window.Start();
+
+            Assert.True(window.Join(TimeSpan.FromSeconds(10)) && bInit, _message);
+        }
+
         [Theory]
         [InlineData("命令行少了输入参数", "{}", "MyApp", "MyAppSetup")]
         [InlineData("请在命令行输入应用程序的安装路径", "{\"UpdateType\":1}", "MyApp", "MyAppSetup", "down")]

@@ -62,10 +62,7 @@ namespace FilePrintApp.Tests
 
                 _standIn.Put("key1", Encoding.UTF8.GetBytes("printed page"));
                 var record = new T_OssStoreFilesObject { OssFileObjectKey = "key1", FileName = "r.docx", UploadTime = DateTime.Now, UpLoadUserName = "张三" };
-                var server = new MqttClient("127.0.0.1", Port, false, null, null, MqttSslProtocols.None);
-                server.Connect("server" + sOrgID, "", "", true, 60);
-                server.Publish(sTopicsName, Encoding.UTF8.GetBytes(record.Encode()), 1, false);
-                server.Disconnect();
+                Publish(sTopicsName, record.Encode());
 
                 Assert.True(pushed.TryTake(out var sJson, TimeSpan.FromSeconds(10)));
                 var fileObj = JsonHelper.ToObject<T_OssStoreFilesObject>(sJson);
@@ -77,6 +74,44 @@ namespace FilePrintApp.Tests
                 SoftUpdate.SMSCHandler -= handler;
                 SoftUpdate.Close();
             }
+        }
+
+        [Fact]
+        public void SigningInAgainEndsTheEarlierOrganisationsPushes()
+        {
+            string sOrgA = Guid.NewGuid().ToString(), sOrgB = Guid.NewGuid().ToString();
+            string sTopicA = string.Empty, sTopicB = string.Empty;
+            var pushed = new BlockingCollection<string>();
+            EventHandler handler = (s, e) => pushed.Add((string)s);
+            SoftUpdate.SMSCHandler += handler;
+            try
+            {
+                Assert.True(SoftUpdate.MqttConnect("PC_" + sOrgA));
+                SoftUpdate.OnWJSCMessageProccess(sOrgA, ref sTopicA);
+                Assert.True(SoftUpdate.MqttConnect("PC_" + sOrgB));
+                SoftUpdate.OnWJSCMessageProccess(sOrgB, ref sTopicB);
+
+                Publish(sTopicA, "A");
+                Publish(sTopicB, "B");
+
+                Assert.True(pushed.TryTake(out var sFirst, TimeSpan.FromSeconds(10)));
+                Assert.Equal("B", sFirst);
+                Assert.False(pushed.TryTake(out _, TimeSpan.FromSeconds(1)));
+            }
+            finally
+            {
+                SoftUpdate.SMSCHandler -= handler;
+                SoftUpdate.Close();
+            }
+        }
+
+        /// <summary>As the server pushes: its own connection publishes once on the topic.</summary>
+        private static void Publish(string sTopic, string sText)
+        {
+            var server = new MqttClient("127.0.0.1", Port, false, null, null, MqttSslProtocols.None);
+            server.Connect("server" + Guid.NewGuid(), "", "", true, 60);
+            server.Publish(sTopic, Encoding.UTF8.GetBytes(sText), 1, false);
+            server.Disconnect();
         }
 
         [Fact]

@@ -35,6 +35,10 @@ namespace FilePrintApp.Aop
             string sMessage = string.Empty;
             MqttClientHelper<string> client = MqttClientHelper<string>.GetInstance();
             client.RegisterMessageProccessEvents(OnMessageProccess, null);
+            if (client.IsConnected)
+            {
+                client.DisConnect(ref sMessage); // 重新登录：断开上一机构的连接，不再收它的推送
+            }
             if (client.Init(ConfigHelper.GetAppConfig("MqttBroker"), int.Parse(ConfigHelper.GetAppConfig("MqttPort")), false, 0, 1,
                     MqttContract.DataType.StringType, ref sMessage)
                 && client.Connect(sClientID, "", "", false, 60, ref sMessage))

@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 namespace Elnonex.AutoPrint.Veltevik.WorkService.DataCore.Helper
 {
     /// <summary>
-    /// 服务端API调用：相对地址拼在BaseUri之后，对象以JSON提交，返回响应文本
+    /// 服务端API调用：相对地址拼在BaseUri之后，对象以JSON提交，返回响应文本；不回到调用方线程继续，窗口线程可以阻塞等待 .Result
     /// </summary>
     public static class ClientHelp
     {
@@ -29,7 +29,7 @@ namespace Elnonex.AutoPrint.Veltevik.WorkService.DataCore.Helper
             {
                 Content = new StringContent(sBody, Encoding.UTF8, "application/json")
             };
-            return await SendAsync(request, sToken);
+            return await SendAsync(request, sToken).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -62,9 +62,9 @@ namespace Elnonex.AutoPrint.Veltevik.WorkService.DataCore.Helper
             {
                 request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", sToken);
             }
-            using (var response = await _client.SendAsync(request))
+            using (var response = await _client.SendAsync(request).ConfigureAwait(false))
             {
-                return await response.Content.ReadAsStringAsync();
+                return await response.Content.ReadAsStringAsync().ConfigureAwait(false);
             }
         }
 
