@@ -208,7 +208,7 @@ namespace Elnonex.AutoPrint.Veltevik.WorkService.DataCore
                                         }
                                         // Create overwrites a file already saved under the same
                                         // name.
-                                        var fileStream = File.Open(sSaveFilePath, System.IO.FileMode.Create);
+                                        using var fileStream = File.Open(sSaveFilePath, System.IO.FileMode.Create);
                                         //每次下载1k
                                         int i = 0;
                                         // Read returns 0 only at the end of the object, and each

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Threading;
@@ -48,15 +50,46 @@ namespace WorkService.Tests
             return done();
         }
 
+        /// <summary>
+        /// The stand-in's object store as the service reaches it over the network, where the first download of
+        /// one key breaks off midway.
+        /// </summary>
+        private string StoreCuttingOff(string sKey)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            bool bCut = false;
+            new Thread(() =>
+            {
+                while (true)
+                {
+                    using var client = listener.AcceptTcpClient();
+                    var reader = new StreamReader(client.GetStream());
+                    string sPath = reader.ReadLine().Split(' ')[1];
+                    while (reader.ReadLine() != "") { }
+                    string sObjectKey = Uri.UnescapeDataString(sPath.Split('/')[2]);
+                    byte[] content = File.ReadAllBytes(_standIn.ObjectPath(sObjectKey));
+                    client.GetStream().Write(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: " + content.Length + "\r\nConnection: close\r\n\r\n"));
+                    bool bCutNow = sObjectKey == sKey && !bCut;
+                    bCut |= bCutNow;
+                    client.GetStream().Write(content, 0, bCutNow ? content.Length / 2 : content.Length);
+                }
+            }) { IsBackground = true }.Start();
+            return "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
+        }
+
         [Fact]
         public void DownloadsTheOrganisationsNewFilesUntilStopped()
         {
+            File.WriteAllText(Path.Combine(_standIn.DataFolder, "OssConfig.json"),
+                new { OssFileBucketName = "files", EndPortAddress = StoreCuttingOff("key5") }.Encode());
             Records = new List<T_OssStoreFilesObject>
             {
                 Record("0", "A", "a/../../escape.txt"),
                 Record("1", "A", "a1.txt"),
                 Record("2", "A", "a2.txt"),
                 Record("3", "B", "b1.txt"),
+                Record("5", "A", "cut.txt"), // broken off in the first pass, whole in the next
             };
             var logic = AutoDownloadFilesLogic.GetInstance();
             Assert.True(logic.Init(Base64("A"), _save, _standIn.BaseUri, false, ref _message), _message);
@@ -69,10 +102,11 @@ namespace WorkService.Tests
             Assert.False(File.Exists(Saved("b1.txt")));
             Assert.False(File.Exists(Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(_save)), "escape.txt")));
 
-            // The next pass fetches only what is new.
+            // The next pass fetches only what is new, and again what broke off.
             File.Delete(Saved("a1.txt"));
             Records = Records.Append(Record("4", "A", "a3.txt")).ToList();
             Assert.True(WaitFor(() => File.Exists(Saved("a3.txt")), 15));
+            Assert.Equal("content 5", File.ReadAllText(Saved("cut.txt")));
             Assert.False(File.Exists(Saved("a1.txt")));
 
             var worker = (Thread)typeof(AutoDownloadFilesLogic).GetField("m_AutoDownloadThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(logic);
