@@ -44,7 +44,7 @@ namespace FilePrintApp
         {
             // The download folder is created before FileDownLoad lists it and before the dialog in
             // OnHyerlinkClick2 opens there.
-            string tempFile = Directory.GetCurrentDirectory() + "\\download";
+            string tempFile = ConfigHelper.DownloadPath;
             if (!Directory.Exists(tempFile))
             {
                 Directory.CreateDirectory(tempFile);
@@ -80,7 +80,7 @@ namespace FilePrintApp
 
         private void OnHyerlinkClick2(object sender, RoutedEventArgs e)
         {
-            string tempFile = Directory.GetCurrentDirectory() + "\\download";
+            string tempFile = ConfigHelper.DownloadPath;
             // ValidateNames and CheckFileExists are off so the placeholder name "选择文件夹." is
             // accepted by the dialog.
             Microsoft.Win32.OpenFileDialog openFileDialog = new Microsoft.Win32.OpenFileDialog
@@ -164,7 +164,7 @@ namespace FilePrintApp
 
         private void FileDownLoad(string seach)
         {
-            List<FileInfos> fileInfos = FileHelp.GetFileList(Directory.GetCurrentDirectory() + "\\download");
+            List<FileInfos> fileInfos = FileHelp.GetFileList(ConfigHelper.DownloadPath);
             if (!string.IsNullOrEmpty(seach))
             {
                 // string.Contains is ordinal and case-sensitive, so "rep" does not match
@@ -280,7 +280,9 @@ namespace FilePrintApp
                 {
                     // The loop stops at the first record whose delete comes back with Code 0 and
                     // Data false, after showing the server's message. Ids after it are not sent. A
-                    // record whose Code is non-zero is passed over and the loop goes on.
+                    // record whose Code is non-zero is passed over and the loop goes on. Either
+                    // failure leaves out the success message.
+                    bool success = true;
                     foreach (string fileId in fileIds)
                     {
                         if (!string.IsNullOrEmpty(fileId))
@@ -292,14 +294,22 @@ namespace FilePrintApp
                                 if (!ret.Data)
                                 {
                                     MessageBox.Show($"{ret.Message}", "操作提示", MessageBoxButton.OK, MessageBoxImage.Information);
+                                    success = false;
                                     break;
                                 }
+                            }
+                            else
+                            {
+                                success = false;
                             }
                         }
                     }
                     string _seach = SeachValue.Text;
                     LoadFileMethod(_seach);
-                    MessageBox.Show("删除成功！", "操作提示", MessageBoxButton.OK, MessageBoxImage.Information);
+                    if (success)
+                    {
+                        MessageBox.Show("删除成功！", "操作提示", MessageBoxButton.OK, MessageBoxImage.Information);
+                    }
                     return;
                 }
             }
