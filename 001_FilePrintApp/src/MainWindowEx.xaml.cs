@@ -34,9 +34,10 @@ namespace FilePrintApp
         /// </summary>
         private CurrentUser user = null;
         /// <summary>
-        /// Resolved against the working directory at start-up.
+        /// The folder that OssHelp.OssDownFile saves into, so a downloaded file is listed and opened
+        /// from where it is.
         /// </summary>
-        private string filePath = System.IO.Directory.GetCurrentDirectory() + "\\download";
+        private string filePath = ConfigHelper.DownloadPath;
         private List<FileInfos> infoList = new List<FileInfos>();
         /// <summary>
         /// Static, so it is shared by every instance of this window and outlives an account switch
@@ -95,6 +96,8 @@ namespace FilePrintApp
                     LastTime = data.UploadTime
                 };
                 infoList.Add(info);
+                // The row's link looks the file up by Id in resource.
+                resource.Add(data);
                 // Refresh must run on the grid's thread, and Invoke marshals it there from
                 // whichever thread raised the event.
                 this.dgTP.Dispatcher.Invoke(() =>
@@ -230,6 +233,7 @@ namespace FilePrintApp
                 }
                 if (ids.Count > 0)
                 {
+                    var success = true;
                     foreach (var item in ids)
                     {
                         if (!String.IsNullOrEmpty(item))
@@ -240,10 +244,13 @@ namespace FilePrintApp
                             };
                             var backData = JsonHelper.ToObject<ApiResult<bool>>(ClientHelp.TryPostAsync("api/T_OssStoreFilesObject/SingedDeleteOssStoreFiles", model, "").Result);
                             // Stops at the first file the server reports as not deleted, and the
-                            // ids after it are not sent.
+                            // ids after it are not sent. A non-zero code is passed over; either
+                            // failure leaves out the success message.
+                            success = success && backData.Code == 0;
                             if (backData.Code == 0 && !backData.Data)
                             {
                                 MessageBox.Show(backData.Message, "操作提示", MessageBoxButton.OK, MessageBoxImage.Information);
+                                success = false;
                                 break;
                             }
                         }
@@ -251,7 +258,10 @@ namespace FilePrintApp
                     var seach = SeachValue.Text;
                     // Reloads so that deleted rows disappear, keeping the current search text.
                     LoadFileMethod(seach);
-                    MessageBox.Show("删除成功！", "操作提示", MessageBoxButton.OK, MessageBoxImage.Information);
+                    if (success)
+                    {
+                        MessageBox.Show("删除成功！", "操作提示", MessageBoxButton.OK, MessageBoxImage.Information);
+                    }
                 }
             }
             if (index == 1)
