@@ -128,8 +128,8 @@ namespace FilePrintApp
 
         private void TPCheck(DataGrid dg, bool check)
         {
-            // ContainerFromIndex gives null for rows not yet generated, so with row virtualisation
-            // this may fail for rows scrolled out of view.
+            // Row virtualisation is off in the XAML, since the row checkboxes are bound to no data:
+            // every row keeps its container, also when scrolled out of view.
             for (int i = 0; i < dgTP.Items.Count; i++)
             {
                 var row = (DataGridRow)dg.ItemContainerGenerator.ContainerFromIndex(i);
@@ -137,14 +137,15 @@ namespace FilePrintApp
             }
         }
 
-        private void linkTPFileNameClick(string key, string file)
+        private bool linkTPFileNameClick(string key, string file)
         {
             if (!OssHelp.OssDownFile(key, file))
             {
                 MessageBox.Show("网络异常下载失败！", "操作提示", MessageBoxButton.OK, MessageBoxImage.Warning);
-                return;
+                return false;
             }
             LogTools.Logger.Info(string.Format("用户[{0}]：下载[{1}]成功,Key[{2}]", user.OrgInfoName, file, key));
+            return true;
         }
 
 
@@ -195,9 +196,11 @@ namespace FilePrintApp
         {
             if (obj != null)
             {
-                // A failed download shows a warning but the item is still added to the queue.
-                linkTPFileNameClick(obj.OssFileObjectKey, OssHelp.DownFileName(obj));
-                Add(obj);
+                // A failed download shows a warning and the item is not added to the queue.
+                if (linkTPFileNameClick(obj.OssFileObjectKey, OssHelp.DownFileName(obj)))
+                {
+                    Add(obj);
+                }
                 OssHelp.Down();
             }
         }
