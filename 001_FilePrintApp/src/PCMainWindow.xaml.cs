@@ -61,8 +61,9 @@ namespace FilePrintApp
 			stopwatch.Stop();
 			LogTools.Logger.Info($"OssHelp.LoadOssParm 和 OssHelp.Subscribe时间 {stopwatch.ElapsedMilliseconds.ToString()}");
 			// DesktopNotes is split on '>': the part before it goes to lblFWRX and the part after
-			// it, if any, to lblMainText. Split never returns null.
-			string[] strSplite = ConfigHelper.DesktopNotes.Split('>');
+			// it, if any, to lblMainText. It stays null when the notes could not be fetched, and
+			// the labels then keep their text.
+			string[] strSplite = ConfigHelper.DesktopNotes?.Split('>');
 			if (strSplite != null)
 			{
 				lblFWRX.Content = strSplite[0];
@@ -151,10 +152,10 @@ namespace FilePrintApp
 					// visible digits, for example "138" or "5678", not the hidden middle five.
 					infosList = infosList.Where(t => t.FileName.Contains(seach) | (t.UpLoadUserName != null && t.UpLoadUserName.Contains(seach)) | (t.UpLoadUserPhone != null && t.UpLoadUserPhone.Contains(seach))).ToList();
 				}
-				// Invoke is synchronous, so the lock is still held until the grid is refilled on
-				// the UI thread; if the UI thread ever waits on ConfigHelper.Lock itself, this
-				// call can deadlock.
-				dgTP.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background, new ParameterizedThreadStart(AddItem), infosList);
+				// BeginInvoke does not wait for the UI thread, so a push handled on a worker does not
+				// hold the lock while the UI thread waits for it in Add or Del; posting inside the
+				// lock keeps the refills in the order the lists were built.
+				dgTP.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, new ParameterizedThreadStart(AddItem), infosList);
 			}
 		}
 
@@ -259,8 +260,8 @@ namespace FilePrintApp
 			List<FileInfos> sels = new List<FileInfos>();
 			for (int i = 0; i < dgTP.Items.Count; i++)
 			{
-				// ContainerFromIndex returns null for rows that were never generated; with a
-				// virtualized grid only realized rows can be read here.
+				// Row virtualisation is off in the XAML, since the row checkboxes are bound to no
+				// data, so every row has its container here.
 				DataGridRow drv = (DataGridRow)dgTP.ItemContainerGenerator.ContainerFromIndex(i);
 				if ((dgTP.Columns[0].GetCellContent(drv) as CheckBox).IsChecked.Value)
 				{
@@ -342,7 +343,8 @@ namespace FilePrintApp
 			}
 			catch (System.Exception ex)
 			{
-				LogTools.Logger.Error(ex.InnerException);
+				LogTools.Logger.Error(ex);
+				MessageBox.Show(ex.Message, "操作提示", MessageBoxButton.OK, MessageBoxImage.Information);
 			}
 		}
 
@@ -352,8 +354,10 @@ namespace FilePrintApp
 			DialogHelper.ShowDialog(userForm);
 			if (userForm.IsOK)
 			{
-				// Init runs again to refresh the title and organisation name, but it also creates
-				// a second tray icon and adds another LoadingRow handler.
+				// Init runs again to refresh the title and organisation name; the tray icon and the
+				// LoadingRow handler it adds again replace the earlier ones.
+				notifyIcon.Dispose();
+				dgTP.LoadingRow -= DgTP_LoadingRow;
 				Init();
 			}
 		}
@@ -365,13 +369,17 @@ namespace FilePrintApp
 			if (rdpwd.DialogResult.Value)
 			{
 				UserLogin login = new UserLogin();
+				// Closed for real, so OnClosed drops the push subscriptions.
+				Closing -= Window_Closing;
 				Window.GetWindow(this).Close();
+				notifyIcon.Dispose();//销毁托盘图标
 				login.Show();
 			}
 		}
 		private void menSwitchUser_Click(object sender, RoutedEventArgs e)
 		{
 			UserLogin login = new UserLogin(false);
+			Closing -= Window_Closing;
 			Window.GetWindow(this).Close();
 			// The tray icon has to be disposed before the login window opens, otherwise a second
 			// icon would stay in the tray.
@@ -544,8 +552,8 @@ namespace FilePrintApp
         private void Exit_Click(object sender, EventArgs e)
 		{
 			UnInit(); //报错增加订阅取消
-			// Environment.Exit is used because Window_Closing cancels every close, so closing the
-			// window can never end the program.
+			// Environment.Exit is used because Window_Closing cancels the user's close, so closing
+			// the window can never end the program.
 			Environment.Exit(Environment.ExitCode);
 		}
 
@@ -563,7 +571,8 @@ namespace FilePrintApp
 			this.WindowState = wsl;
 		}
 		/// <summary>
-		/// Closing only hides the window; a real exit goes through the tray menu's Exit item.
+		/// Closing only hides the window; a real exit goes through the tray menu's Exit item, and
+		/// switching user or changing the password detach this handler to close it for real.
 		/// </summary>
 		private void Window_Closing(object sender, CancelEventArgs e)
 		{
