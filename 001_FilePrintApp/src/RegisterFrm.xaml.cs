@@ -56,6 +56,12 @@ namespace FilePrintApp
             // Looks up the phone before sending an SMS; this call blocks the UI thread.
             var res= JsonHelper.ToObject<ApiResult<CurrentUser>>(
                 ClientHelp.TryPostAsync(api, new Dictionary<string, string> { { "sPhone", Phone.Text } }).Result);
+            // An unparsable reply tells nothing about the number, so no code is sent.
+            if (res == null)
+            {
+                MessageBox.Show("手机号查询失败!", "异常", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
 
             // Editing an existing user: a number registered but not yet tied to WeChat may be
             // taken over, while one already bound is refused.
@@ -140,9 +146,8 @@ namespace FilePrintApp
 
         private void btnSelect_Click(object sender, RoutedEventArgs e)
         {
-            // Requires a leading 1, then at least one of 3,5,7,8,9 or comma, then 9 digits; with
-            // no end anchor, longer input still matches.
-            var regex = "^[1]+[3,5,7,8,9]+\\d{9}";
+            // Requires a leading 1, then one of 3,5,7,8,9, then 9 digits and nothing more.
+            var regex = "^1[35789]\\d{9}$";
             if (!Regex.IsMatch(Phone.Text, regex))
             {
                 MessageBox.Show("手机号格式错误！", "操作提示", MessageBoxButton.OK, MessageBoxImage.Information);
@@ -153,16 +158,16 @@ namespace FilePrintApp
             var api = "api/T_SystemUserinfo/GetUserInfoByPhone";
             var res = ClientHelp.TryPostAsync(api, new Dictionary<string, string> { { "sPhone", Phone.Text } });
             var result = JsonHelper.ToObject<ApiResultBase>(res.Result);
-            if (result.Code == 0)
+            if (result != null && result.Code == 0)
             {
                 var user = JsonHelper.ToObject<ApiResult<CurrentUser>>(res.Result);
                 if (mUser == null)
                 {
                     this.btnEnter.IsEnabled= user.Data == null;
                     MessageBox.Show(user.Data != null ? "此手机号已注册，请更换新号码!" : "此手机号未注册!", "操作提示", MessageBoxButton.OK, MessageBoxImage.Question);
-                    // New user with an unregistered number: submit is allowed and no binding
-                    // prompt follows.
-                    if (this.btnEnter.IsEnabled) return;
+                    // A new user has no account to bind into: submit is allowed only for an
+                    // unregistered number, and no binding prompt follows.
+                    return;
                 }
                 if (MessageBox.Show(user.Data != null ? "此手机号已注册，是否绑定微信!" : "此手机号未注册!", "操作提示", MessageBoxButton.OKCancel, MessageBoxImage.Question) == MessageBoxResult.OK)
                 {
@@ -185,7 +190,7 @@ namespace FilePrintApp
                 Password.IsEnabled = Passwords.IsEnabled = user.Data == null;
                 return;
             }
-            MessageBox.Show(result.Message, "异常", MessageBoxButton.OK, MessageBoxImage.Error);
+            MessageBox.Show(result?.Message ?? "手机号查询失败!", "异常", MessageBoxButton.OK, MessageBoxImage.Error);
         }
 
         private void NewUser()
@@ -222,7 +227,7 @@ namespace FilePrintApp
             }
 
             var apiregisterResult = JsonHelper.ToObject<ApiResult<RegResult>>(ClientHelp.TryPostAsync(apiregister, parm).Result);
-            if (apiregisterResult.Code == 0)
+            if (apiregisterResult != null && apiregisterResult.Code == 0)
             {
                 if (apiregisterResult.Data.Ret)
                 {
@@ -243,7 +248,7 @@ namespace FilePrintApp
             }
             else
             {
-                MessageBox.Show("注册失败：" + apiregisterResult.Message, "操作提示", MessageBoxButton.OK, MessageBoxImage.Information);
+                MessageBox.Show("注册失败：" + apiregisterResult?.Message, "操作提示", MessageBoxButton.OK, MessageBoxImage.Information);
             }
         }
 
@@ -278,7 +283,7 @@ namespace FilePrintApp
             // Parsed first as the base result to read Code, then again with the typed payload only
             // on success.
             var result = JsonHelper.ToObject<ApiResultBase>(res.Result);
-            if (result.Code == 0)
+            if (result != null && result.Code == 0)
             {
                 var apiregisterResult = JsonHelper.ToObject<ApiResult<SignResult>>(res.Result);
                 
@@ -305,7 +310,7 @@ namespace FilePrintApp
             }
             else
             {
-                MessageBox.Show("注册失败：" + result.Message, "操作提示", MessageBoxButton.OK, MessageBoxImage.Information);
+                MessageBox.Show("注册失败：" + result?.Message, "操作提示", MessageBoxButton.OK, MessageBoxImage.Information);
             }
         }
     }
