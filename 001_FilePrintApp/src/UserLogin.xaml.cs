@@ -100,8 +100,8 @@ namespace FilePrintApp
             }
             Init();
 
-            this.UserName.Text = "手机号/用户名";
-            this.UserName.Foreground = new SolidColorBrush(Colors.Gray);
+            // The placeholder shows only where no remembered user name was put in the box.
+            UserName_LostFocus(null, null);
         }
 
         
@@ -226,7 +226,7 @@ namespace FilePrintApp
 
         /// <summary>
         /// Runs on a worker thread and blocks on the post. Code 0 opens the main window; any other
-        /// code shows Message and hides the overlay.
+        /// code, or a reply that does not parse, shows Message and hides the overlay.
         /// </summary>
         private void LoginEx(UserLoginDto login)
         {
@@ -237,7 +237,7 @@ namespace FilePrintApp
             var result = JsonHelper.ToObject<ApiResult<SignResult>>(res.Result);
             watch.Stop();
             LogTools.Logger.Info($"UserLogin 时间 {watch.ElapsedMilliseconds.ToString()}");
-            if (result.Code == 0)
+            if (result != null && result.Code == 0)
             {
                 // ShowMainFrm is invoked synchronously while this thread still holds the lock.
                 lock (mLoginLock)
@@ -251,7 +251,7 @@ namespace FilePrintApp
             }
             else
             {
-                MessageBox.Show(result.Message ?? "", "操作提示", MessageBoxButton.OK, MessageBoxImage.Information);
+                MessageBox.Show(result?.Message ?? "", "操作提示", MessageBoxButton.OK, MessageBoxImage.Information);
                 Dispatcher.Invoke(() =>
                 {
                     _loading.Visibility = Visibility.Hidden;
@@ -272,10 +272,8 @@ namespace FilePrintApp
             {
                 b = false;
             }
-            else if (sign.User.UnionID == string.Empty ||
-                     sign.User.UnionID == ""           ||
-                     sign.User.OrgInfoId == string.Empty ||
-                     sign.User.OrgInfoId == "")
+            else if (string.IsNullOrEmpty(sign.User.UnionID) ||
+                     string.IsNullOrEmpty(sign.User.OrgInfoId))
             {
                 b = false;
             }
@@ -343,7 +341,7 @@ namespace FilePrintApp
         }
 
         /// <summary>
-        /// A non-zero Code leaves DesktopNotes unchanged.
+        /// A non-zero Code or a reply that does not parse leaves DesktopNotes unchanged.
         /// </summary>
         private void InitNotes()
         {
@@ -351,7 +349,7 @@ namespace FilePrintApp
 
             var res = ClientHelp.TryPostAsync(p, "");
             ApiResult<string> r = JsonHelper.ToObject<ApiResult<string>>(res.Result);
-            if (r.Code == 0)
+            if (r != null && r.Code == 0)
             {
                 ConfigHelper.DesktopNotes = r.Data;
             }
@@ -401,16 +399,24 @@ namespace FilePrintApp
             string code = "";
             string t = url1;
             string s = "";
-            while (mLock > 0)
+            // mGuid is renewed for each QR code, so a task left from an earlier code stops without
+            // touching url1 or asking for another code.
+            string guid = mGuid;
+            while (mLock > 0 && guid == mGuid)
             {
                 var r = ClientHelp.TryGetHTMLAsync(sHtmlGet, url1);
                 r.Wait();
                 string result = r.Result;
+                if (guid != mGuid)
+                {
+                    break;
+                }
                 Console.WriteLine(result);
                 Trace.WriteLine(result);
                 // Status is the text after "=" in the first ";" segment: "a=404;b" gives "404". A
-                // first segment without "=" throws here and ends the task.
-                s = result.Split(";")[0].Split("=")[1];
+                // first segment without "=" gives an empty status, so polling goes on.
+                string[] status = result.Split(";")[0].Split("=");
+                s = status.Length > 1 ? status[1] : "";
 
                 if (0 <= s.IndexOf("405"))
                 {
@@ -473,25 +479,32 @@ namespace FilePrintApp
 
                 #region 3.返回结果
                 var res = JsonHelper.ToObject<ApiResult<SignResult>>(resCode.Result);
-                if (res.Code == 0)
+                // Stops polling and lets a click on the QR image request a fresh code.
+                mLock = 0;
+                if (res != null && res.Code == 0 && res.Data?.User != null)
                 {
-                    // Stops polling and lets a click on the QR image request a fresh code.
-                    mLock = 0;
                     lock (mLoginLock)
                     {
                         mSignResult = res.Data;
-                        if (res.Data.User != null)
+                        Dispatcher.Invoke(() =>
                         {
-                            Dispatcher.Invoke(() =>
-                            {
-                                ShowMainFrm(res.Data);
-                            });
-                        }
+                            ShowMainFrm(res.Data);
+                        });
                     }
+                }
+                else
+                {
+                    // A refused code or a reply without a user takes the overlay away again.
+                    Dispatcher.Invoke(() =>
+                    {
+                        _loading.Visibility = Visibility.Hidden;
+                        dgLoding.Visibility = Visibility.Hidden;
+                        rlonding.Visibility = Visibility.Hidden;
+                    });
                 }
                 #endregion
             }
-            else
+            else if (guid == mGuid)
             {
                 // InitImgCode acts only while the QR view is visible. After switching to the
                 // account view, no new code is fetched.
@@ -527,7 +540,7 @@ namespace FilePrintApp
 
                 var t = r.Result.ToString();
                 ApiResult<string> res = JsonHelper.ToObject<ApiResult<string>>(t);
-                if (res.Code == 0)
+                if (res != null && res.Code == 0)
                 {
                     // This must come before the polling task starts, since the loop exits at 0.
                     mLock = mmLock;
@@ -756,12 +769,13 @@ namespace FilePrintApp
         }
 
         /// <summary>
-        /// Focus clears the box whatever it holds; LostFocus restores the gray placeholder only
-        /// when the box is empty.
+        /// Focus clears the placeholder and keeps a typed name; LostFocus restores the gray
+        /// placeholder only when the box is empty.
         /// </summary>
         private void UserName_GotFocus(object sender, RoutedEventArgs e)
         {
-            this.UserName.Text = "";
+            if (this.UserName.Text == "手机号/用户名")
+                this.UserName.Text = "";
             this.UserName.Foreground = new SolidColorBrush(Colors.Black);
         }
     }
