@@ -311,6 +311,13 @@ namespace MQTTClient
 
                     lock (this)
                     {
+                        if (_Client != null && _Client.IsConnected)
+                        {
+                            //断开之前的客户端，不再重连
+                            _Client.ConnectionClosed -= client_ConnectionClosed;
+                            _Client.Disconnect();
+                        }
+
                         if (IsIP4(sBroker))
                         {
                             IPAddress objBrokerIp = IPAddress.Parse(sBroker);
@@ -739,15 +746,16 @@ namespace MQTTClient
                 return;
             }
 
+            MqttClient objClient = _Client;
             Thread WorkerThread = new Thread(() =>
             {
                 lock (this)
                 {
                     while (_Client == null || !_Client.IsConnected)
                     {
-                        if (_AccordDisconnect)
+                        if (_AccordDisconnect || _Client != objClient)
                         {
-                            //主动发起断开请求，不再继续尝试重新链接
+                            //主动发起断开请求或已重新初始化客户端，不再继续尝试重新链接
                             return;
                         }
 
@@ -770,7 +778,8 @@ namespace MQTTClient
                             _Client.MqttMsgUnsubscribed += client_MqttMsgUnsubscribed;
                             _Client.MqttMsgPublished += client_MqttMsgPublished;
                             _Client.ConnectionClosed += client_ConnectionClosed;
-                            Thread.Sleep(3000);//等待3秒
+                            objClient = _Client;
+                            Monitor.Wait(this, 3000);//等待3秒，等待时不占用锁
                         }
                         else
                         {
@@ -788,7 +797,7 @@ namespace MQTTClient
 
                             if (!_Client.IsConnected)
                             {
-                                System.Threading.Thread.Sleep(800);
+                                Monitor.Wait(this, 800);
                             }
                         }
                     }

@@ -1,5 +1,9 @@
 using System;
 using System.Collections.Concurrent;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
 using MQTTClient;
 
 namespace MQTTClient.Tests
@@ -65,6 +69,43 @@ namespace MQTTClient.Tests
             Assert.True(_client.PublishTopic(_topic, "late", ref _msgID, ref _message), _message);
 
             Assert.Null(NextMessage(TimeSpan.FromSeconds(2)));
+        }
+
+        [Fact]
+        public async Task CallsGetThroughWhileReconnectingToABrokerThatIsGone()
+        {
+            // A broker that takes one connection, then goes away: reconnecting is refused from then on.
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var accept = Task.Run(() =>
+            {
+                var socket = listener.AcceptSocket();
+                socket.Receive(new byte[256]);
+                socket.Send(new byte[] { 0x20, 0x02, 0x00, 0x00 });
+                return socket;
+            });
+            var client = MqttClientHelper<object>.GetInstance();
+            var dropped = new ManualResetEventSlim();
+            client.RegisterMessageProccessEvents((s, e) =>
+            {
+                if (e.GetMsgType() == MqttContract.MessageProccessEvents.DISCONNECTED) dropped.Set();
+            }, null);
+            string sMessage = string.Empty;
+            Assert.True(client.Init("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, false, 0, 1, MqttContract.DataType.StringType, ref sMessage), sMessage);
+            Assert.True(client.Connect("tests" + Guid.NewGuid().ToString("N"), "", "", true, 60, ref sMessage), sMessage);
+            listener.Stop();
+            (await accept).Close();
+            Assert.True(dropped.Wait(TimeSpan.FromSeconds(10)));
+            await Task.Delay(1500);
+
+            // The helper keeps trying to reconnect; its callers must still get through.
+            var calls = Task.Run(() =>
+            {
+                bool bConnected = client.IsConnected;
+                client.DisConnect(ref sMessage);
+                return bConnected;
+            });
+            Assert.False(await calls.WaitAsync(TimeSpan.FromSeconds(10)));
         }
 
         [Theory]
