@@ -334,6 +334,7 @@ namespace Fentato.ZqbSystem.WorkUnit.DataCore
                                 
                             }
                         }
+                        else return false;
                     }
                     #endregion
                     else if (_objSftVersionUpdateParam.UpdateType == (int)EnumUpdateType.OnlyExeUpdate)
@@ -408,6 +409,7 @@ namespace Fentato.ZqbSystem.WorkUnit.DataCore
                                 }
                             }
                         }
+                        else return false;
                     }
                     #endregion
                     #region 删除升级文件
@@ -447,7 +449,9 @@ namespace Fentato.ZqbSystem.WorkUnit.DataCore
                         MessgeProccessEventHandlers(m_objUserData, message);
                     }
                 }
+                else return false;
             }
+            else return false;
             return true;
 
         }
@@ -562,19 +566,20 @@ namespace Fentato.ZqbSystem.WorkUnit.DataCore
                         if (ExtName == ".zip")
                         {
                             //解压缩.zip 压缩包文件
-                            IArchive tempArchive = ArchiveFactory.Open(file.FileName);
-                            foreach (var entry in tempArchive.Entries)
+                            using (IArchive tempArchive = ArchiveFactory.Open(file.FileName))
                             {
-                                if (!entry.IsDirectory)
+                                foreach (var entry in tempArchive.Entries)
                                 {
-                                    entry.WriteToDirectory(sDestDirPath, new ExtractionOptions()
+                                    if (!entry.IsDirectory)
                                     {
-                                        ExtractFullPath = true,
-                                        Overwrite = true
-                                    });
+                                        entry.WriteToDirectory(sDestDirPath, new ExtractionOptions()
+                                        {
+                                            ExtractFullPath = true,
+                                            Overwrite = true
+                                        });
+                                    }
                                 }
                             }
-                            tempArchive.Dispose();
                             if (MessgeProccessEventHandlers != null)
                             {
                                 var message = new SoftUpdateMessageProccessEvents(new SoftUpdateMessageProccessEvents.StepItem() { Message = "解压文件[" + file.FileName + "]成功！", Step = iStep++, Total = Files.Count * 2 }, (uint)EnumSoftUpdateMessageType.Info, (uint)EnumSoftUpdateStep.NULL);
@@ -632,6 +637,7 @@ namespace Fentato.ZqbSystem.WorkUnit.DataCore
                                     });
                                 }
                             }
+                            tempArchive.Dispose();
                             if (MessgeProccessEventHandlers != null)
                             {
                                 var message = new SoftUpdateMessageProccessEvents(new SoftUpdateMessageProccessEvents.StepItem() { Message = "解压文件[" + file.FileName + "]成功！", Step = iStep++, Total = Files.Count * 2 }, (uint)EnumSoftUpdateMessageType.Info, (uint)EnumSoftUpdateStep.NULL);
@@ -645,7 +651,7 @@ namespace Fentato.ZqbSystem.WorkUnit.DataCore
                                 MessgeProccessEventHandlers(m_objUserData, message);
                             }
                         }
-                        else { this.iStep++; }
+                        else { iStep++; }
                     }
                 }
                 else
@@ -689,6 +695,11 @@ namespace Fentato.ZqbSystem.WorkUnit.DataCore
                 else
                 {
                     sMessage = sUpdFilesDir + "或" + sAppDir + "不存在";
+                    if (MessgeProccessEventHandlers != null)
+                    {
+                        var message = new SoftUpdateMessageProccessEvents(sMessage, (uint)EnumSoftUpdateMessageType.Exception, (uint)EnumSoftUpdateStep.NULL);
+                        MessgeProccessEventHandlers(m_objUserData, message);
+                    }
                     return false;
                 }
             }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Text;
 using System.Threading;
 using Fentato.ZqbSystem.Core.VO;
 using Fentato.ZqbSystem.WorkUnit.DataCore;
@@ -108,6 +109,21 @@ namespace DataCore.Tests
         }
 
         [Fact]
+        public void SevenZipUpdateUnpacksAndReleasesTheArchive()
+        {
+            // A .7z holding c.txt with the text "C".
+            byte[] archive = Convert.FromBase64String("N3q8ryccAATTPb3xBQAAAAAAAABSAAAAAAAAADdZR/wBAABDAAEEBgABCQUABwsBAAEhIQEADAEACAoBp//XPQAABQEZDAAAAAAAAAAAAAAAABENAGMALgB0AHgAdAAAABQKAQBh/gpT04vdARUGAQAggKSBAAA=");
+            _standIn.Put("MyAppUpdate.7zK6", archive);
+
+            Assert.True(SoftWareVersionUpdateLogic.GetInstance().Init(new[] { Release(1, "MyAppUpdate.7z", "MyAppUpdate.7zK6", archive.Length), "MyApp", "MyAppSetup", _downloadDir, _appDir }, _standIn.BaseUri, false, ref _message, false), _message);
+            Assert.True(SoftWareVersionUpdateLogic.GetInstance().VersionUpdate(ref _message), _message);
+
+            Assert.Equal("C", File.ReadAllText(Path.Combine(_appDir, "c.txt")));
+            // Where an open file can't be deleted the archive must be closed before it is: no handle of this process is left on it.
+            Assert.DoesNotContain(Directory.GetFiles("/proc/self/fd"), fd => new FileInfo(fd).LinkTarget?.Contains("MyAppUpdate.7z") == true);
+        }
+
+        [Fact]
         public void InstallerUpdateRunsTheDownloadedInstaller()
         {
             string sMarker = Path.Combine(_root, "installed");
@@ -129,7 +145,7 @@ namespace DataCore.Tests
         public void MissingReleaseFileFailsWithMessage()
         {
             Assert.True(Init(Release(1, "Gone.zip", "Gone.zipK3", 10), "MyApp", "MyAppSetup", _downloadDir, _appDir), _message);
-            SoftWareVersionUpdateLogic.GetInstance().VersionUpdate(ref _message);
+            Assert.False(SoftWareVersionUpdateLogic.GetInstance().VersionUpdate(ref _message));
 
             lock (Messages)
             {
@@ -137,6 +153,24 @@ namespace DataCore.Tests
                 Assert.DoesNotContain(Messages, m => m.GetMsgType() == 3);
             }
             Assert.Empty(Directory.GetFileSystemEntries(_appDir));
+        }
+
+        [Theory]
+        [InlineData(false)] // the release file is no archive
+        [InlineData(true)]  // the app folder is not there
+        public void FailedUnpackOrCopyFailsTheUpdate(bool bArchive)
+        {
+            byte[] content = bArchive ? Zip(("a.txt", "A")) : Encoding.UTF8.GetBytes("no archive");
+            _standIn.Put("Bad.zipK5" + bArchive, content);
+            string sAppDir = bArchive ? Path.Combine(_root, "none") : _appDir;
+
+            Assert.True(Init(Release(1, "Bad.zip", "Bad.zipK5" + bArchive, content.Length), "MyApp", "MyAppSetup", _downloadDir, sAppDir), _message);
+            Assert.False(SoftWareVersionUpdateLogic.GetInstance().VersionUpdate(ref _message));
+            lock (Messages)
+            {
+                Assert.Contains(Messages, m => m.GetMsgType() == 255);
+                Assert.DoesNotContain(Messages, m => m.GetMsgType() == 3);
+            }
         }
 
         /// <summary>A window's thread: what is posted to it waits until the blocked thread is free.</summary>
