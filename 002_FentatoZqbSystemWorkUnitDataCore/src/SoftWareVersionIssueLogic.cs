@@ -2,7 +2,6 @@ namespace Fentato.ZqbSystem.WorkUnit.DataCore
 {
     using System;
     using System.Collections.Generic;
-    using System.Web;
     using System.Linq;
     using Aliyun.OSS;
     using Newtonsoft.Json;
@@ -265,6 +264,7 @@ namespace Fentato.ZqbSystem.WorkUnit.DataCore
 
                 bool bIsOk = false;
 
+                iStep = 0;
                 if  (MessgeProccessEventHandlers != null)                                                                 //进度条开始提示
                 {
                     SoftIssueMessageProccessEvents obj = new SoftIssueMessageProccessEvents(iMax, SoftIssueMessageProccessEvents.TotalSteps);
@@ -294,12 +294,12 @@ namespace Fentato.ZqbSystem.WorkUnit.DataCore
                     if (taskUpload.Result)
                     {
                         taskUpload.Dispose();
+                        String sMessage = "";
                         Task<Boolean> taskMessage = Task.Run(() =>
                         {
                             // DownLoadUrl is the storage domain, while each file carries its own
                             // full URI in Files.
                             SoftWareVersionUpdate objSfwVerUdt = new SoftWareVersionUpdate() { Description = _sDescription, Version = _sVersion, DownLoadUrl = _ossCfg.OssDomainName, Files = _lstUpGradeFiles, UpdateType = _UpdateType };
-                            String sMessage = "";
                             return SendSoftWareUpdateMessage(objSfwVerUdt, ref sMessage);                                                     //2.上传升级消息
                         });
 
@@ -315,6 +315,12 @@ namespace Fentato.ZqbSystem.WorkUnit.DataCore
                                 MessgeProccessEventHandlers(m_objUserData, obj);
                             }
 
+                        }
+                        else if (MessgeProccessEventHandlers != null)
+                        {
+                            //进度条提示
+                            SoftIssueMessageProccessEvents obj = new SoftIssueMessageProccessEvents(sMessage, SoftIssueMessageProccessEvents.Error);
+                            MessgeProccessEventHandlers(m_objUserData, obj);
                         }
                     }
 
@@ -518,8 +524,7 @@ namespace Fentato.ZqbSystem.WorkUnit.DataCore
                 objUpdateFile.FileSize = fileInfo.Length;
                 objUpdateFile.FileName = sFileName;
                 objUpdateFile.OssKeyName = sKeyName;
-                // The key is HTML-encoded, not URL-encoded.
-                objUpdateFile.OssFileURI = _ossCfg.OssDomainName + "/" + HttpUtility.HtmlEncode(objUpdateFile.OssKeyName);
+                objUpdateFile.OssFileURI = _ossCfg.OssDomainName + "/" + Uri.EscapeDataString(objUpdateFile.OssKeyName);
 
             }
             catch (Exception ex)

@@ -7,6 +7,7 @@ using System.Text;
 using Fentato.ZqbSystem.Core.VO;
 using Fentato.ZqbSystem.WorkUnit.DataCore;
 using Elnonex.AutoPrint.Veltevik.WorkService.DataCore.Helper;
+using MQTTClient;
 using Tests.Shared;
 using uPLibrary.Networking.M2Mqtt;
 
@@ -100,6 +101,18 @@ namespace DataCore.Tests
             var files = Announcement().Files;
             Assert.Equal(new[] { "c.dll", "d.dll" }, files.Select(f => f.FileName).OrderBy(n => n));
             Assert.All(files, f => Assert.Equal("content of " + f.FileName, File.ReadAllText(_standIn.ObjectPath(f.OssKeyName))));
+        }
+
+        [Fact]
+        public void UnreachableBrokerAtTheAnnouncementIsReportedAsError()
+        {
+            Assert.True(Init(ReleaseFolder("e.dll"), _standIn.BaseUri), _message);
+            // The broker is out of reach when the release is announced: the reconnect fails.
+            Assert.True(MqttClientHelper<string>.GetInstance().Init("127.0.0.1", 1, false, 0, 1, MqttContract.DataType.JSONType, ref _message));
+            SoftWareVersionIssueLogic.GetInstance().Issue(false);
+
+            lock (Messages) Assert.Equal(255u, Messages.Last().GetMsgType());
+            Assert.False(_announced.TryTake(out _, TimeSpan.FromSeconds(1)));
         }
 
         [Fact]
