@@ -129,7 +129,7 @@ namespace FilePrintApp
             // 保存对配置文件所作的更改
             config.Save(ConfigurationSaveMode.Modified);
             // 强制重新载入配置文件的ConnectionStrings配置节
-            ConfigurationManager.RefreshSection("ConnectionStrings");
+            ConfigurationManager.RefreshSection("connectionStrings");
         }
         /// <summary>
         /// 获取配置信息

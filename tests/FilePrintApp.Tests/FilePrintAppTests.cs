@@ -3,7 +3,11 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
+using System.Threading.Tasks;
+using Elnonex.AutoPrint.Veltevik.Core;
 using Elnonex.AutoPrint.Veltevik.Core.Entitys;
 using Elnonex.AutoPrint.Veltevik.WorkService.DataCore.Helper;
 using FilePrintApp;
@@ -103,6 +107,38 @@ namespace FilePrintApp.Tests
                 SoftUpdate.SMSCHandler -= handler;
                 SoftUpdate.Close();
             }
+        }
+
+        [Fact]
+        public void SubscribingGivesUpWhenTheBrokerOrTheServerKeepsFailing()
+        {
+            var user = new CurrentUser { OrgInfoId = Guid.NewGuid().ToString() };
+            try
+            {
+                var listener = new TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                int nDeadPort = ((IPEndPoint)listener.LocalEndpoint).Port;
+                listener.Stop();
+                ConfigHelper.UpdateAppConfig("MqttPort", nDeadPort.ToString());
+                Assert.True(Task.Run(() => OssHelp.Subscribe(user)).Wait(TimeSpan.FromSeconds(30)));
+
+                // The stand-in does not serve the topic records, so the server refuses each topic.
+                ConfigHelper.UpdateAppConfig("MqttPort", Port.ToString());
+                Assert.True(Task.Run(() => OssHelp.Subscribe(user)).Wait(TimeSpan.FromSeconds(30)));
+            }
+            finally
+            {
+                SoftUpdate.Close();
+            }
+        }
+
+        [Fact]
+        public void ConnectionStringIsReadBackAfterEachUpdate()
+        {
+            ConfigHelper.UpdateConnectionStringsConfig("Files", "Data Source=a.db", "System.Data.SQLite");
+            Assert.Equal("Data Source=a.db", ConfigHelper.GetConnectionStringsConfig("Files"));
+            ConfigHelper.UpdateConnectionStringsConfig("Files", "Data Source=b.db", "System.Data.SQLite");
+            Assert.Equal("Data Source=b.db", ConfigHelper.GetConnectionStringsConfig("Files"));
         }
 
         /// <summary>As the server pushes: its own connection publishes once on the topic.</summary>

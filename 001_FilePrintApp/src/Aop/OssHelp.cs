@@ -48,9 +48,9 @@ namespace FilePrintApp.Aop
             string url = "api/Base/GetOssStoreConfig";
             var content = ClientHelp.TryPostAsync(url, "", "").Result;
             ApiResult<string> mc = JsonHelper.ToObject<ApiResult<string>>(content);
-            // On a non-zero code or empty data the four settings keep their previous values, yet
-            // the method still returns true.
-            if (mc.Code == 0 && !string.IsNullOrEmpty(mc.Data))
+            // On an unparsable reply, a non-zero code or empty data the four settings keep their
+            // previous values and the method returns false.
+            if (mc != null && mc.Code == 0 && !string.IsNullOrEmpty(mc.Data))
             {
                 // The payload arrives AES-encrypted and holds OssConfig as JSON.
                 string sData = AESHelper.Decrypt(mc.Data);
@@ -59,8 +59,9 @@ namespace FilePrintApp.Aop
                 AccessKeyScrect = obj.AccessKeyScrect;
                 OssFileBucketName = obj.OssFileBucketName;
                 EndPortAddress = obj.EndPortAddress;
+                return true;
             }
-            return true;
+            return false;
         }
        
         /// <summary>
@@ -108,9 +109,9 @@ namespace FilePrintApp.Aop
                         {
                             System.IO.Directory.CreateDirectory(ConfigHelper.DownloadPath);
                         }
-                        // OpenOrCreate writes over an existing file from the start without
-                        // truncating it first.
-                        FileStream fs = System.IO.File.Open(fullPath, FileMode.OpenOrCreate);
+                        // Create truncates an existing file first; the stream is closed even when a
+                        // read fails midway.
+                        using FileStream fs = System.IO.File.Open(fullPath, FileMode.Create);
                         int i = 0;
                         while ((i = result.Read(buffer, 0, 1024)) != 0)
                         {
@@ -125,7 +126,7 @@ namespace FilePrintApp.Aop
                 // Any failure, including a missing object or bad credentials, is logged and
                 // reported as false rather than thrown.
                 Logger.Error(string.Format("[{0}]下载失败!Key[{1}]", fileName, OssFileObjectKey));
-                Logger.Error(ex.InnerException);
+                Logger.Error(ex);
                 return false;
             }
             return true;
@@ -135,7 +136,7 @@ namespace FilePrintApp.Aop
         /// <summary>
         /// 订阅逻辑 暂时不管其他的，先订阅上传，下载
         /// </summary>
-        public static void Subscribe(CurrentUser user)
+        public static void Subscribe(CurrentUser user, int nTimes = 3)
         {
             // Loak set to false turns subscription off entirely.
             if (!Loak)
@@ -148,12 +149,12 @@ namespace FilePrintApp.Aop
                 {
                     SubscribeAll(user);
                 }
-                else
+                else if (nTimes > 1)
                 {
                     
-                    // A failed connect calls this method again at once, so it returns only after a
-                    // connection succeeds or Loak becomes false.
-                    Subscribe(user);
+                    // A failed connect calls this method again, nTimes connects in all; then it
+                    // returns without subscribing (MqttConnect logs the failure).
+                    Subscribe(user, nTimes - 1);
                 }
             }
             
@@ -164,17 +165,17 @@ namespace FilePrintApp.Aop
         /// 订阅服务
         /// </summary>
         /// <param name="user"></param>
-        private static void SubscribeAll(CurrentUser user)
+        private static void SubscribeAll(CurrentUser user, int nTimes = 3)
         {
-            // A failure restarts from the upload topic, so the delete topic is attempted only
-            // after upload succeeds, and the method returns only once both succeed.
-            if (!SubscribeUpLoad(user))
+            // A failure restarts from the upload topic, at most nTimes rounds deep, so the method
+            // returns even when a topic keeps failing.
+            if (!SubscribeUpLoad(user) && nTimes > 1)
             {
-                SubscribeAll(user);
+                SubscribeAll(user, nTimes - 1);
             }
-            if (!SubscribeDelete(user))
+            if (!SubscribeDelete(user) && nTimes > 1)
             {
-                SubscribeAll(user);
+                SubscribeAll(user, nTimes - 1);
             }
         }
         /// <summary>
@@ -253,14 +254,14 @@ namespace FilePrintApp.Aop
             T_Topic_SubStatusRecords record = new T_Topic_SubStatusRecords() { TopicName = sTopicsName };
             var content = ClientHelp.TryPostAsync(url, record, ConfigHelper.Token).Result;
             ApiResult<bool> mc = JsonHelper.ToObject<ApiResult<bool>>(content);
-            // A non-zero code yields false with the server message, the same as an unsubscribed
-            // topic.
-            if (mc.Code == 0)
+            // An unparsable reply or a non-zero code yields false with the server message, the same
+            // as an unsubscribed topic.
+            if (mc != null && mc.Code == 0)
             {
                 sMessage = string.Empty;
                 return mc.Data;
             }
-            sMessage = mc.Message;
+            sMessage = mc?.Message;
             return false;
         }
         /// <summary>
@@ -275,12 +276,12 @@ namespace FilePrintApp.Aop
             T_Topic_SubStatusRecords record = new T_Topic_SubStatusRecords() { TopicName = sTopicsName,ClientID= sClientID };
             var content = ClientHelp.TryPostAsync(url, record, ConfigHelper.Token).Result;
             ApiResult<string> mc = JsonHelper.ToObject<ApiResult<string>>(content);
-            if (mc.Code == 0)
+            if (mc != null && mc.Code == 0)
             {
                 sMessage = string.Empty;
                 return mc.Data;
             }
-            sMessage = mc.Message;
+            sMessage = mc?.Message;
             return string.Empty;
         }
 
