@@ -31,7 +31,7 @@ namespace FilePrintApp
         }
         private void Current_DispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
         {
-            Logger.Error(e.GetType().ToString());
+            Logger.Error(e.Exception.GetType().ToString());
             Logger.Error(e.Exception.Message);
             Logger.Error(e.Exception.ToString());
         }

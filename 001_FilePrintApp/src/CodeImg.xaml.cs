@@ -56,7 +56,7 @@ namespace FilePrintApp
                 imgCode.Source = QRCodeHelper.Generate4(result.Data.Decrypt(), 250, 250);
                 return;
             }
-            MessageBox.Show(result.Message, "操作提示", MessageBoxButton.OK, MessageBoxImage.Information);
+            MessageBox.Show(result?.Message, "操作提示", MessageBoxButton.OK, MessageBoxImage.Information);
 
         }
         private void imgCode_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)

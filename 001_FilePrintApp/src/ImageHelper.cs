@@ -19,9 +19,9 @@ namespace FilePrintApp
         /// <returns></returns>
         public static void CreateThumbnailPicture(string srcPath, string destPath, int width, int height)
         {
-            Image imgSrc = Image.FromFile(srcPath);
-            Bitmap bmpDest = new Bitmap(width, height);
-            Graphics gDest = Graphics.FromImage(bmpDest);
+            using Image imgSrc = Image.FromFile(srcPath);
+            using Bitmap bmpDest = new Bitmap(width, height);
+            using Graphics gDest = Graphics.FromImage(bmpDest);
             // The transparent background only survives in output formats that keep alpha.
             gDest.Clear(Color.Transparent);
             //model soft/hard

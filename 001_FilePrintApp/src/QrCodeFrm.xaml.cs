@@ -87,9 +87,9 @@ namespace FilePrintApp
             }
             else
             {
-                // Reached when the JSON parse returns null as well as on a non-zero code, so
-                // result may be null here.
-                MessageBox.Show(result.Message, "操作提示", MessageBoxButton.OK, MessageBoxImage.Information);
+                // Reached when the JSON parse returns null as well as on a non-zero code; a null
+                // result shows an empty message.
+                MessageBox.Show(result?.Message, "操作提示", MessageBoxButton.OK, MessageBoxImage.Information);
             }
         }
 
@@ -111,9 +111,10 @@ namespace FilePrintApp
             PngBitmapEncoder png = new PngBitmapEncoder();
             png.Frames.Add(BitmapFrame.Create(rtb));
 
-            var stream = new MemoryStream();
+            using var stream = new MemoryStream();
             png.Save(stream);
-            System.Drawing.Image img = System.Drawing.Image.FromStream(stream);
+            stream.Position = 0;
+            using System.Drawing.Image img = System.Drawing.Image.FromStream(stream);
 
             if (!Directory.Exists(ConfigHelper.DownLoadImage))
             {

@@ -44,9 +44,9 @@ namespace FilePrintApp
             #endregion
 
             // Blocks the UI thread until the server answers; a null or unparsable reply makes
-            // apiregisterResult null.
+            // apiregisterResult null and counts as a failed registration.
             var apiregisterResult = JsonHelper.ToObject<ApiResult<RegResult>>(ClientHelp.TryPostAsync(apiregister, parm).Result);
-            if (apiregisterResult.Code == 0)
+            if (apiregisterResult?.Code == 0)
             {
                 if (apiregisterResult.Data.Ret)
                 {
@@ -67,7 +67,7 @@ namespace FilePrintApp
             }
             else
             {
-                MessageBox.Show("注册失败：" + apiregisterResult.Message, "操作提示", MessageBoxButton.OK, MessageBoxImage.Information);
+                MessageBox.Show("注册失败：" + apiregisterResult?.Message, "操作提示", MessageBoxButton.OK, MessageBoxImage.Information);
                 return;
             }
         }

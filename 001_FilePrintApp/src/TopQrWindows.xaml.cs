@@ -27,6 +27,7 @@ namespace FilePrintApp
         /// Shared by GetInstance so every caller reuses one window.
         /// </summary>
         private static TopQrWindows staticInstance;
+        private CurrentUser mUser;
         private bool isZD = false;
 
         private System.Drawing.Font drawFont = new System.Drawing.Font("Arial", 24, System.Drawing.FontStyle.Bold);
@@ -46,6 +47,7 @@ namespace FilePrintApp
         /// </summary>
         private void Init(CurrentUser user)
         {
+            mUser = user;
             this.lblHead.Content = string.Format("{0}二维码", user.OrgInfoName);
             this.lblPh.Content = string.Format("客服电话:{0}", user.Phone);
             this.lblHead.Content = user.OrgInfoName;
@@ -54,14 +56,18 @@ namespace FilePrintApp
         }
 
         /// <summary>
-        /// The user is read only on the first call; later calls return the existing window
-        /// unchanged, even for a different user.
+        /// Later calls return the existing window; a different user, as after switching user,
+        /// fills it again with that user's organisation and codes.
         /// </summary>
         public static TopQrWindows GetInstance(CurrentUser user)
         {
             if (staticInstance == null)
             {
                 staticInstance = new TopQrWindows(user);
+            }
+            else if (staticInstance.mUser != user)
+            {
+                staticInstance.Init(user);
             }
             return staticInstance;
         }
@@ -119,6 +125,9 @@ namespace FilePrintApp
             // without content.
             graphics3.DrawString(this.lblHead.Content.ToString(), drawFont, drawBrush, image3.Width - 650-10, image3.Height - 510);
             graphics3.DrawString(this.lblPh.Content.ToString(), drawFont, drawBrush, image3.Width - 650-10, image3.Height - 130);
+            graphics3.Dispose();
+            image4.Dispose();
+            image5.Dispose();
             GC.Collect();
             image3.Save(System.IO.Path.Combine(ConfigHelper.DownLoadImage, "Desktop.jpeg"));
             image3.Dispose();

@@ -18,6 +18,7 @@ namespace FilePrintApp
     {
         private CurrentUser mUser;
         private bool mIsOK;
+        private OrgInfoDTO mSaved;
         public UserFrm()
         {
             InitializeComponent();
@@ -77,17 +78,18 @@ namespace FilePrintApp
             ApiResultBase apiResult = JsonHelper.ToObject<ApiResultBase>(strResult);
             // A Code of 0 is treated as success; any other value shows the server's message. The
             // window stays open either way.
-            if (apiResult.Code == 0)
+            if (apiResult?.Code == 0)
             {
 
                 MessageBox.Show("个人信息修改成功!", "操作提示", MessageBoxButton.OK);
-                // Read in OnClosed to decide whether the edits are copied back to the user.
+                // Read in OnClosed to decide whether the saved values are copied back to the user.
                 mIsOK = true;
+                mSaved = model;
                 LogTools.Logger.Info(string.Format("用户[{0}]：信息修改成功!", model.OrgName));
             }
             else
             {
-                MessageBox.Show("个人信息修改失败："+apiResult.Message, "操作提示", MessageBoxButton.OK, MessageBoxImage.Information);
+                MessageBox.Show("个人信息修改失败："+apiResult?.Message, "操作提示", MessageBoxButton.OK, MessageBoxImage.Information);
             }
         }
 
@@ -103,17 +105,17 @@ namespace FilePrintApp
         }
 
         /// <summary>
-        /// Copies the field values into the shared user only after a successful save. The fields
-        /// are read at close time, so any edits made after saving are copied too.
+        /// Copies the last saved values into the shared user only after a successful save, so
+        /// edits made after saving and not saved again are not copied.
         /// </summary>
         protected override void OnClosed(EventArgs e)
         {
             if (mIsOK)
             {
-                mUser.TName = this.txtTName.Text;
-                mUser.OrgInfoName = this.txtName.Text;
-                mUser.Address = this.txtAddress.Text;
-                mUser.CompanyType = (this.cmbType.SelectedItem as CompanyType).ID;
+                mUser.TName = mSaved.TName;
+                mUser.OrgInfoName = mSaved.OrgName;
+                mUser.Address = mSaved.Address;
+                mUser.CompanyType = mSaved.CompanyType;
             }
             base.OnClosed(e);
         }
