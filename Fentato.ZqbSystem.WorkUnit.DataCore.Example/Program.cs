@@ -20,17 +20,17 @@ logic.RegisterMessageProccessEvents((sender, e) =>
     switch (e.GetMsgType())
     {
         case SoftIssueMessageProccessEvents.TotalSteps:
-            Console.WriteLine("TotalSteps: " + e.GetMsg0bject());
+            Console.WriteLine("TotalSteps: " + e.GetMsgObject());
             break;
         case SoftIssueMessageProccessEvents.OnGoing:
-            var item = (SoftIssueMessageProccessEvents.StepItem)e.GetMsg0bject();
+            var item = (SoftIssueMessageProccessEvents.StepItem)e.GetMsgObject();
             Console.WriteLine("OnGoing: " + item.Step + " " + item.Message);
             break;
         case SoftIssueMessageProccessEvents.Compelete:
-            Console.WriteLine("Compelete: " + e.GetMsg0bject());
+            Console.WriteLine("Compelete: " + e.GetMsgObject());
             break;
         default:
-            Console.WriteLine("Error: " + e.GetMsg0bject());
+            Console.WriteLine("Error: " + e.GetMsgObject());
             break;
     }
 }, null);

@@ -45,7 +45,7 @@ namespace Fentato.ZqbSystem.WorkUnit.DataCore
         /// 取得负载数据
         /// </summary>
         /// <returns>负载数据</returns>
-        public Object GetMsg0bject()
+        public Object GetMsgObject()
         {
             return m_obj;
         }
@@ -56,7 +56,7 @@ namespace Fentato.ZqbSystem.WorkUnit.DataCore
         /// <returns>消息类型</returns>
         public uint GetMsgType()
         {
-            // Handlers switch on this value to decide how to cast the result of GetMsg0bject.
+            // Handlers switch on this value to decide how to cast the result of GetMsgObject.
             return m_nType;
         }
 

@@ -84,7 +84,7 @@ namespace Fentato.ZqbSystem.WorkUnit.DataCore
         /// 取得负载数据
         /// </summary>
         /// <returns>负载数据</returns>
-        public Object GetMsg0bject()
+        public Object GetMsgObject()
         {
             return m_obj;
         }

@@ -612,7 +612,7 @@ namespace Fentato.ZqbSystem.WorkUnit.DataCore
                     {
                         // The payload type depends on the event: a PublishResult for PUBACK, a
                         // UInt16 message id for SUBACK.
-                        MqttContract.PublishResult objResult = (MqttContract.PublishResult)e.GetMsg0bject();
+                        MqttContract.PublishResult objResult = (MqttContract.PublishResult)e.GetMsgObject();
 
                         if (IsDebug)
                         {
@@ -622,7 +622,7 @@ namespace Fentato.ZqbSystem.WorkUnit.DataCore
                     }
                 case MqttContract.MessageProccessEvents.SUBACK:
                     {
-                        UInt16 nMessageID = (UInt16)e.GetMsg0bject();
+                        UInt16 nMessageID = (UInt16)e.GetMsgObject();
                         if (IsDebug)
                         {
                             Log.WriteLog(sBasePath + "\\logs", "log" + System.DateTime.Now.ToString("yyyy-MM-dd") + ".txt", "MessageProccessEvents.SUBACK----MsgID:" + nMessageID.ToString());

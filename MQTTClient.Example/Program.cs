@@ -20,19 +20,19 @@ client.RegisterMessageProccessEvents((sender, e) =>
     switch (e.GetMsgType())
     {
         case MqttContract.MessageProccessEvents.SUBACK:
-            Console.WriteLine("SUBACK id=" + e.GetMsg0bject());
+            Console.WriteLine("SUBACK id=" + e.GetMsgObject());
             break;
         case MqttContract.MessageProccessEvents.PUBACK:
-            var result = (MqttContract.PublishResult)e.GetMsg0bject();
+            var result = (MqttContract.PublishResult)e.GetMsgObject();
             Console.WriteLine("PUBACK id=" + result.MessageID + " ok=" + result.Successed);
             break;
         case MqttContract.MessageProccessEvents.RECVMSG:
-            var msg = (MqttContract.MessageObject<string>)e.GetMsg0bject();
+            var msg = (MqttContract.MessageObject<string>)e.GetMsgObject();
             Console.WriteLine("RECVMSG topic=" + msg.Topic + " text=" + msg.Data);
             received.Set();
             break;
         default:
-            Console.WriteLine("event " + e.GetMsgType() + ": " + e.GetMsg0bject());
+            Console.WriteLine("event " + e.GetMsgType() + ": " + e.GetMsgObject());
             break;
     }
 }, null);

@@ -121,7 +121,7 @@ namespace MQTTClient
             /// 获取操作的消息体
             /// </summary>
             /// <returns></returns>
-            public object GetMsg0bject()
+            public object GetMsgObject()
             {
                 return m_obj;
             }

@@ -53,26 +53,26 @@ namespace SoftWareUpdatorApp {
                     // Log files are only written in debug mode, one per day, named from the
                     // current date, for example log2024-05-01.txt.
                     if(IsDebug)
-                      Log.WriteLog(path + "\\logs", "log" + DateTime.Now.ToString("yyyy-MM-dd") + ".txt", "SoftIssueMessage----TotalSteps:" + e.GetMsg0bject().ToString());
-                    Console.WriteLine("SoftWareVersionUpdateLogic----TotalSteps:"+e.GetMsg0bject().ToString());
+                      Log.WriteLog(path + "\\logs", "log" + DateTime.Now.ToString("yyyy-MM-dd") + ".txt", "SoftIssueMessage----TotalSteps:" + e.GetMsgObject().ToString());
+                    Console.WriteLine("SoftWareVersionUpdateLogic----TotalSteps:"+e.GetMsgObject().ToString());
                     break;
                 case 0x02:
                     // For type 0x02 the message object is cast to StepItem; any other payload
                     // throws InvalidCastException inside the handler.
-                    SoftUpdateMessageProccessEvents.StepItem temp=(SoftUpdateMessageProccessEvents.StepItem)e.GetMsg0bject();
+                    SoftUpdateMessageProccessEvents.StepItem temp=(SoftUpdateMessageProccessEvents.StepItem)e.GetMsgObject();
                     if(IsDebug)
                        Log.WriteLog(path + "\\logs", "log" + DateTime.Now.ToString("yyyy-MM-dd") + ".txt", "SoftIssueMessage----OnGoing:" + temp.Step.ToString()+" "+temp.Message);
                     Console.WriteLine("SoftWareVersionUpdateLogic----OnGoing:"+temp.Step.ToString()+" "+temp.Message);
                     break;
                 case 0x03:
                     if(IsDebug)
-                       Log.WriteLog(path + "\\logs", "log" + DateTime.Now.ToString("yyyy-MM-dd") + ".txt", "SoftIssueMessage----Compelete:" + e.GetMsg0bject().ToString());
-                    Console.WriteLine("SoftWareVersionUpdateLogic----Compelete:"+e.GetMsg0bject().ToString());
+                       Log.WriteLog(path + "\\logs", "log" + DateTime.Now.ToString("yyyy-MM-dd") + ".txt", "SoftIssueMessage----Compelete:" + e.GetMsgObject().ToString());
+                    Console.WriteLine("SoftWareVersionUpdateLogic----Compelete:"+e.GetMsgObject().ToString());
                     break;
                 case 0xff:
                     if(IsDebug)
-                        Log.WriteLog(path + "\\logs", "log" + DateTime.Now.ToString("yyyy-MM-dd") + ".txt", "SoftIssueMessage----Error:" + e.GetMsg0bject().ToString());
-                    Console.WriteLine("SoftWareVersionUpdateLogic----Error:"+e.GetMsg0bject().ToString());
+                        Log.WriteLog(path + "\\logs", "log" + DateTime.Now.ToString("yyyy-MM-dd") + ".txt", "SoftIssueMessage----Error:" + e.GetMsgObject().ToString());
+                    Console.WriteLine("SoftWareVersionUpdateLogic----Error:"+e.GetMsgObject().ToString());
                     break;
             }
             

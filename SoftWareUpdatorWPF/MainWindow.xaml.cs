@@ -176,14 +176,14 @@ namespace SoftWareUpdatorWPF
                 case (uint)SoftProccessStateType.SOFT_UPDATE_MESSAGE_BEGIN:
                     // Log files are per day, e.g. logs\log2024-05-01.txt under the app base
                     // directory, written only when IsDebug is set.
-                    if(IsDebug)Log.WriteLog(sPath + "\\logs", "log" + DateTime.Now.ToString("yyyy-MM-dd") + ".txt", "SoftIssueMessage----TotalSteps:" + e.GetMsg0bject().ToString());
-                    this.ProgessHandler.Invoke(0,0,0, (uint)SoftProccessStateType.SOFT_UPDATE_MESSAGE_BEGIN, "开始更新升级文件，总共：" + e.GetMsg0bject().ToString() + "步。");
+                    if(IsDebug)Log.WriteLog(sPath + "\\logs", "log" + DateTime.Now.ToString("yyyy-MM-dd") + ".txt", "SoftIssueMessage----TotalSteps:" + e.GetMsgObject().ToString());
+                    this.ProgessHandler.Invoke(0,0,0, (uint)SoftProccessStateType.SOFT_UPDATE_MESSAGE_BEGIN, "开始更新升级文件，总共：" + e.GetMsgObject().ToString() + "步。");
                     break;
                 case (uint)SoftProccessStateType.SOFT_UPDATE_MESSAGE_ONGOING:
                     {
                         // ONGOING messages carry a StepItem; other types carry an object that is
                         // only converted to text.
-                        var item = (SoftUpdateMessageProccessEvents.StepItem)e.GetMsg0bject();
+                        var item = (SoftUpdateMessageProccessEvents.StepItem)e.GetMsgObject();
                         if (item.Step == 0)
                         {
                             if (IsDebug) Log.WriteLog(sPath + "\\logs", "log" + DateTime.Now.ToString("yyyy-MM-dd") + ".txt", "SoftIssueMessage----OnGoing:" + item.Message);
@@ -192,14 +192,14 @@ namespace SoftWareUpdatorWPF
                         break;
                     }
                 case (uint)SoftProccessStateType.SOFT_UPDATE_MESSAGE_COMPELETE:
-                    if (IsDebug) Log.WriteLog(sPath + "\\logs", "log" + DateTime.Now.ToString("yyyy-MM-dd") + ".txt", "SoftIssueMessage----Compelete:" + e.GetMsg0bject().ToString());
+                    if (IsDebug) Log.WriteLog(sPath + "\\logs", "log" + DateTime.Now.ToString("yyyy-MM-dd") + ".txt", "SoftIssueMessage----Compelete:" + e.GetMsgObject().ToString());
                     // Step values are passed as zero for non-progress messages, so they never
                     // touch the progress bar.
-                    this.ProgessHandler.Invoke(0,0, 0, (uint)SoftProccessStateType.SOFT_UPDATE_MESSAGE_COMPELETE, e.GetMsg0bject().ToString());
+                    this.ProgessHandler.Invoke(0,0, 0, (uint)SoftProccessStateType.SOFT_UPDATE_MESSAGE_COMPELETE, e.GetMsgObject().ToString());
                     break;
                 case (uint)SoftProccessStateType.SOFT_UPDATE_MESSAGE_ERROR:
-                    if (IsDebug) Log.WriteLog(sPath + "\\logs", "log" + DateTime.Now.ToString("yyyy-MM-dd") + ".txt", "SoftIssueMessage----Error:" + e.GetMsg0bject().ToString());
-                    this.ProgessHandler.Invoke(0, 0, 0, (uint)SoftProccessStateType.SOFT_UPDATE_MESSAGE_ERROR, e.GetMsg0bject().ToString());
+                    if (IsDebug) Log.WriteLog(sPath + "\\logs", "log" + DateTime.Now.ToString("yyyy-MM-dd") + ".txt", "SoftIssueMessage----Error:" + e.GetMsgObject().ToString());
+                    this.ProgessHandler.Invoke(0, 0, 0, (uint)SoftProccessStateType.SOFT_UPDATE_MESSAGE_ERROR, e.GetMsgObject().ToString());
                     break;
             }
         }

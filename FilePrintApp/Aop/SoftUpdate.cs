@@ -95,7 +95,7 @@ namespace FilePrintApp.Aop
 
         private static void OnMessageProccess(object sender, MqttContract.MessageProccessEvents e)
         {
-            MqttContract.MessageObject<string> msg = e.GetMsg0bject() as MqttContract.MessageObject<string>;
+            MqttContract.MessageObject<string> msg = e.GetMsgObject() as MqttContract.MessageObject<string>;
             if (e.GetMsgType() != MqttContract.MessageProccessEvents.RECVMSG || msg == null)
             {
                 return;

@@ -149,7 +149,7 @@ namespace DataCore.Tests
 
             lock (Messages)
             {
-                Assert.Contains(Messages, m => (m.GetMsg0bject() as SoftUpdateMessageProccessEvents.StepItem)?.Message.Contains("文件不存在或者已被删除") == true);
+                Assert.Contains(Messages, m => (m.GetMsgObject() as SoftUpdateMessageProccessEvents.StepItem)?.Message.Contains("文件不存在或者已被删除") == true);
                 Assert.DoesNotContain(Messages, m => m.GetMsgType() == 3);
             }
             Assert.Empty(Directory.GetFileSystemEntries(_appDir));

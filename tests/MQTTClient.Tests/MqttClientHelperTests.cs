@@ -42,7 +42,7 @@ namespace MQTTClient.Tests
             while (Events.TryTake(out var e, timeout))
             {
                 if (e.GetMsgType() == MqttContract.MessageProccessEvents.RECVMSG
-                    && e.GetMsg0bject() is MqttContract.MessageObject<string> msg && msg.Topic == _topic)
+                    && e.GetMsgObject() is MqttContract.MessageObject<string> msg && msg.Topic == _topic)
                 {
                     return msg;
                 }
