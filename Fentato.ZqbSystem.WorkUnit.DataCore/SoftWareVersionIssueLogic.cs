@@ -131,7 +131,7 @@ namespace Fentato.ZqbSystem.WorkUnit.DataCore
         /// <param name="sBaseApiURI">基础API接口地址</param>
         /// <param name="sBroker">MQtt服务器IP地址</param>
         /// <param name="nPort">MQtt服务器端口</param>
-        /// <param name="bSLL">MQtt是否使用SLL传输</param>
+        /// <param name="bSSL">MQtt是否使用SSL传输</param>
         /// <param name="nTlsvType">SSL通讯协议类型</param>
         /// <param name="nMQttType">MQTT通信协议类型</param>
         /// <param name="nDataType">传输数据类型</param>
@@ -143,7 +143,7 @@ namespace Fentato.ZqbSystem.WorkUnit.DataCore
         /// <param name="bDebug">是否跟踪调式</param>
         /// <param name="sMessage">操作信息</param>
         /// <returns>True 操作成功 False 操作失败</returns>
-        public bool Init(string sAppName,string sVersion,string sDescription,int UpdateType,string sIssueFilesPath,String sBaseApiURI, string sBroker, Int32 nPort, Boolean bSLL, UInt32 nTlsvType, UInt32 nMQttType, Int32 nDataType,
+        public bool Init(string sAppName,string sVersion,string sDescription,int UpdateType,string sIssueFilesPath,String sBaseApiURI, string sBroker, Int32 nPort, Boolean bSSL, UInt32 nTlsvType, UInt32 nMQttType, Int32 nDataType,
                          String sClientID, String sUserName, String sPassword, Boolean bCleanSession, UInt32 nALiveTime, Boolean bDebug,  ref string sMessage)
         {
             try
@@ -183,7 +183,7 @@ namespace Fentato.ZqbSystem.WorkUnit.DataCore
 
                 // The numeric arguments are narrowed to UInt16 and cast to the enum with no range
                 // check.
-                Boolean bRet = MqttClientHelper<String>.GetInstance().Init(sBroker, nPort, bSLL, (UInt16)nTlsvType, (UInt16)nMQttType, (MqttContract.DataType)nDataType, ref sMessage);
+                Boolean bRet = MqttClientHelper<String>.GetInstance().Init(sBroker, nPort, bSSL, (UInt16)nTlsvType, (UInt16)nMQttType, (MqttContract.DataType)nDataType, ref sMessage);
 
                 // Set before connecting, so connection events logged by OnMessageProccess already
                 // honour the debug flag.
@@ -565,11 +565,9 @@ namespace Fentato.ZqbSystem.WorkUnit.DataCore
             try
             {
                 //发布升级文件成功后发布消息信息----发布的Topic由系统名称与更新文件压缩集组成，由相同系统升级的客户接收。
-                String sTopic = string.Empty;
-
                 // Clients subscribe per application: the topic ends in the app name followed by
                 // ".Update".
-                sTopic = "NorraRio/SoftWareVersion/" + _sAppName + ".Update";
+                String sTopic = "NorraRio/SoftWareVersion/" + _sAppName + ".Update";
 
                 String sJson = JsonConvert.SerializeObject(objSfwVerUdt);
                 UInt16 nMessageID = 0;

@@ -37,7 +37,7 @@ namespace Fentato.ZqbSystem.WorkUnit.DataCore
         /// <summary>
         /// 描述
         /// </summary>
-        public string Descirption { get; set; }
+        public string Description { get; set; }
         /// <summary>
         /// 安装应用程序名
         /// </summary>
@@ -53,7 +53,7 @@ namespace Fentato.ZqbSystem.WorkUnit.DataCore
         /// <summary>
         /// 升级文件下载路径
         /// </summary>
-        private string _UpateDownLoadDirPath = string.Empty;
+        private string _UpdateDownLoadDirPath = string.Empty;
 
         #region Oss下载参数
         private bool _Run;
@@ -79,39 +79,38 @@ namespace Fentato.ZqbSystem.WorkUnit.DataCore
         /// <summary>
         /// 初始化参数
         /// </summary>
-        /// <param name="arrAgrs">0=JSON字符串参数,1=应用程序名，2为安装文件名，3为升级文件名存放目录，可选的运行时需要加上4=应用程序目名</param>
+        /// <param name="arrArgs">0=JSON字符串参数,1=应用程序名，2为安装文件名，3为升级文件名存放目录，可选的运行时需要加上4=应用程序目名</param>
         /// <param name="sMessage">返回错误信息</param>
         /// <param name="IsDebug">是否显示调试信息</param>
         /// <returns>返回初始化结果</returns>
-        public bool Init(string[] arrAgrs, string sBaseApiURI, bool IsDebug,  ref string sMessage, bool bRun = true)
+        public bool Init(string[] arrArgs, string sBaseApiURI, bool IsDebug,  ref string sMessage, bool bRun = true)
         {
             try
             {
-                if (arrAgrs.Length < 4)
+                if (arrArgs.Length < 4)
                 {
                     sMessage = "命令行少了输入参数";
                     return false;
                 }
-                string sParm = arrAgrs[0]; string sVersionJsonParam = string.Empty;
-                _objSftVersionUpdateParam = JsonHelper.ToObject<SoftWareVersionUpdate>(sParm);
+                _objSftVersionUpdateParam = JsonHelper.ToObject<SoftWareVersionUpdate>(arrArgs[0]);
                 if (_objSftVersionUpdateParam == null)
                 {
                     sMessage = "命令行输入应用程序版本升级参数少了";
                     return false;
                 }
-                Descirption = _objSftVersionUpdateParam.Description;
-                _AppName = arrAgrs[1];
-                _InstallName = arrAgrs[2];
-                _UpateDownLoadDirPath = arrAgrs[3];
+                Description = _objSftVersionUpdateParam.Description;
+                _AppName = arrArgs[1];
+                _InstallName = arrArgs[2];
+                _UpdateDownLoadDirPath = arrArgs[3];
                 _Run = bRun;
                 
-                _UpateDownLoadDirPath = _UpateDownLoadDirPath.Replace(@"\\", @"\");
-                _UpateDownLoadDirPath = _UpateDownLoadDirPath.Replace("\"", "");
+                _UpdateDownLoadDirPath = _UpdateDownLoadDirPath.Replace(@"\\", @"\");
+                _UpdateDownLoadDirPath = _UpdateDownLoadDirPath.Replace("\"", "");
                 if (_objSftVersionUpdateParam.UpdateType == (int)EnumUpdateType.OnlyExeUpdate)
                 {
-                    if (arrAgrs.Length >= 5)
+                    if (arrArgs.Length >= 5)
                     {
-                        _AppDirPath = arrAgrs[4];
+                        _AppDirPath = arrArgs[4];
                         _AppDirPath = _AppDirPath.Replace(@"\\", @"\");
                         _AppDirPath = _AppDirPath.Replace("\"", "");
                     }
@@ -269,7 +268,7 @@ namespace Fentato.ZqbSystem.WorkUnit.DataCore
                 }
                 string sMessage = string.Empty;
                 var files = _objSftVersionUpdateParam.Files;
-                bool bDowRes = DownloadFiles(_UpateDownLoadDirPath, ref files, ref sMessage);
+                bool bDowRes = DownloadFiles(_UpdateDownLoadDirPath, ref files, ref sMessage);
                 if (!bDowRes)
                 {
                     if (IsDebug) Log.WriteLog(sDebugLogPath + @"\logs", "log" + DateTime.Now.ToString("yyyy-MM-dd") + ".txt", "DownloadFiles----" + sMessage);
@@ -292,7 +291,7 @@ namespace Fentato.ZqbSystem.WorkUnit.DataCore
                         
                     }
                     string sMessage = string.Empty;
-                    bool bUnZipRes = UnZipFiles(_UpateDownLoadDirPath, _objSftVersionUpdateParam.Files, ref sMessage);
+                    bool bUnZipRes = UnZipFiles(_UpdateDownLoadDirPath, _objSftVersionUpdateParam.Files, ref sMessage);
                     if (!bUnZipRes)
                     {
                         if (IsDebug) Log.WriteLog(sDebugLogPath + @"\logs", "log" + DateTime.Now.ToString("yyyy-MM-dd") + ".txt", "UnZipFiles----" + sMessage);
@@ -314,8 +313,8 @@ namespace Fentato.ZqbSystem.WorkUnit.DataCore
                         {
                             string sMessage = string.Empty;
                             string UptInstallFilePath = string.Empty;
-                            if (_UpateDownLoadDirPath.LastIndexOf("\\") == (_UpateDownLoadDirPath.Length - 1)) UptInstallFilePath = _UpateDownLoadDirPath + _InstallName + ".exe";
-                            else UptInstallFilePath = _UpateDownLoadDirPath + @"\" + _InstallName + ".exe";
+                            if (_UpdateDownLoadDirPath.LastIndexOf("\\") == (_UpdateDownLoadDirPath.Length - 1)) UptInstallFilePath = _UpdateDownLoadDirPath + _InstallName + ".exe";
+                            else UptInstallFilePath = _UpdateDownLoadDirPath + @"\" + _InstallName + ".exe";
                             bool bInstallsft = InstallSoftWare(UptInstallFilePath, _InstallName, _AppDirPath, ref sMessage);
                             if (!bInstallsft)
                             {
@@ -348,15 +347,14 @@ namespace Fentato.ZqbSystem.WorkUnit.DataCore
                                 MessgeProccessEventHandlers(m_objUserData, message);
                             }
                             string sMessage = string.Empty;
-                            bool bUpdFiles = false;
-                            bUpdFiles = UpdateFiles(_UpateDownLoadDirPath, _AppDirPath, ref sMessage);
+                            bool bUpdFiles = UpdateFiles(_UpdateDownLoadDirPath, _AppDirPath, ref sMessage);
                             if (!bUpdFiles)
                             {
                                 if (IsDebug) Log.WriteLog(sDebugLogPath + @"\logs", "log" + DateTime.Now.ToString("yyyy-MM-dd") + ".txt", "UpdateFiles----" + sMessage);
                             }
                             else
                             {
-                                if (IsDebug) Log.WriteLog(sDebugLogPath + @"\logs", "log" + DateTime.Now.ToString("yyyy-MM-dd") + ".txt", "UpdateFiles----" + _UpateDownLoadDirPath + " " + _AppDirPath + "成功!");
+                                if (IsDebug) Log.WriteLog(sDebugLogPath + @"\logs", "log" + DateTime.Now.ToString("yyyy-MM-dd") + ".txt", "UpdateFiles----" + _UpdateDownLoadDirPath + " " + _AppDirPath + "成功!");
                             }
                             return bUpdFiles;
                         });
@@ -421,7 +419,7 @@ namespace Fentato.ZqbSystem.WorkUnit.DataCore
                             MessgeProccessEventHandlers(m_objUserData, message);
                         }
                         string sMessage = string.Empty;
-                        bool bDeleteRes = DeleteUpGradeFiles(_UpateDownLoadDirPath, ref sMessage);
+                        bool bDeleteRes = DeleteUpGradeFiles(_UpdateDownLoadDirPath, ref sMessage);
                         if (!bDeleteRes)
                         {
                             if (IsDebug) Log.WriteLog(sDebugLogPath + @"\logs", "log" + DateTime.Now.ToString("yyyy-MM-dd") + ".txt", "DeleteUpGradeFiles----" + sMessage);
@@ -429,7 +427,7 @@ namespace Fentato.ZqbSystem.WorkUnit.DataCore
                         }
                         else
                         {
-                            if (IsDebug) Log.WriteLog(sDebugLogPath + @"\logs", "log" + DateTime.Now.ToString("yyyy-MM-dd") + ".txt", "DeleteUpGradeFiles----" + _UpateDownLoadDirPath + "成功!");
+                            if (IsDebug) Log.WriteLog(sDebugLogPath + @"\logs", "log" + DateTime.Now.ToString("yyyy-MM-dd") + ".txt", "DeleteUpGradeFiles----" + _UpdateDownLoadDirPath + "成功!");
                         }
                         return bDeleteRes;
                     });
@@ -478,14 +476,14 @@ namespace Fentato.ZqbSystem.WorkUnit.DataCore
                                 using (Stream reader = _ossClient.GetObject(_ossCfg.OssFileBucketName, file.OssKeyName).Content)
                                 {
                                     long SplitSize = 1024 * 64;
-                                    long SplitCoumt = file.FileSize / SplitSize;
+                                    long SplitCount = file.FileSize / SplitSize;
                                     if (file.FileSize % SplitSize > 0)
                                     {
-                                        SplitCoumt = SplitCoumt + 1;
+                                        SplitCount = SplitCount + 1;
                                     }
                                     if (MessgeProccessEventHandlers != null)
                                     {
-                                        var message = new SoftUpdateMessageProccessEvents(new SoftUpdateMessageProccessEvents.StepItem() { Message = "下载文件[" + file.FileName + "]中...", Step = 0, Total = Convert.ToInt32(SplitCoumt) }, (uint)EnumSoftUpdateMessageType.Info, (uint)EnumSoftUpdateStep.DownLoadFile);
+                                        var message = new SoftUpdateMessageProccessEvents(new SoftUpdateMessageProccessEvents.StepItem() { Message = "下载文件[" + file.FileName + "]中...", Step = 0, Total = Convert.ToInt32(SplitCount) }, (uint)EnumSoftUpdateMessageType.Info, (uint)EnumSoftUpdateStep.DownLoadFile);
                                         MessgeProccessEventHandlers(m_objUserData, message);
                                     }
                                     byte[] data = new byte[SplitSize];
@@ -498,7 +496,7 @@ namespace Fentato.ZqbSystem.WorkUnit.DataCore
                                             writer.Write(data, 0, count);
                                             if (MessgeProccessEventHandlers != null)
                                             {
-                                                var message = new SoftUpdateMessageProccessEvents(new SoftUpdateMessageProccessEvents.StepItem() { Message = "下载文件" + file.FileName + "中...", Step = iStep++, Total = Convert.ToInt32(SplitCoumt) }, (uint)EnumSoftUpdateMessageType.Info, (uint)EnumSoftUpdateStep.DownLoadFile);
+                                                var message = new SoftUpdateMessageProccessEvents(new SoftUpdateMessageProccessEvents.StepItem() { Message = "下载文件" + file.FileName + "中...", Step = iStep++, Total = Convert.ToInt32(SplitCount) }, (uint)EnumSoftUpdateMessageType.Info, (uint)EnumSoftUpdateStep.DownLoadFile);
                                                 MessgeProccessEventHandlers(m_objUserData, message);
                                             }
                                             

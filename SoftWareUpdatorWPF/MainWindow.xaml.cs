@@ -80,7 +80,7 @@ namespace SoftWareUpdatorWPF
                             // The window is hidden before the dialog, so the dialog is the only
                             // thing left on screen.
                             this.Hide();
-                            if (MessageBoxX.Show(sMessage + "是否重启程序？" + "更新内容："+ SoftWareVersionUpdateLogic.GetInstance().Descirption,"更新成功", Application.Current.MainWindow, System.Windows.MessageBoxButton.YesNo, new Panuon.UI.Silver.Core.MessageBoxXConfigurations
+                            if (MessageBoxX.Show(sMessage + "是否重启程序？" + "更新内容："+ SoftWareVersionUpdateLogic.GetInstance().Description,"更新成功", Application.Current.MainWindow, System.Windows.MessageBoxButton.YesNo, new Panuon.UI.Silver.Core.MessageBoxXConfigurations
                             {
                                 MessageBoxStyle = MessageBoxStyle.Default,
                                 MessageBoxIcon = MessageBoxIcon.Success,

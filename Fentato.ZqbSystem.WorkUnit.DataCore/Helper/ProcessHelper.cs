@@ -22,7 +22,7 @@ namespace Fentato.ZqbSystem.WorkUnit.DataCore.Helper
             strName = strName.ToLower();
             for (int i = 0; i < processes.Length; i++)
             {
-                if (processes[i].ProcessName.ToString().ToLower() == strName)
+                if (processes[i].ProcessName.ToLower() == strName)
                 {
                     return true;
                 }
@@ -44,7 +44,7 @@ namespace Fentato.ZqbSystem.WorkUnit.DataCore.Helper
                 strName = strName.ToLower();
                 for (int i = 0; i < processes.Length; i++)
                 {
-                    if (processes[i].ProcessName.ToString().ToLower() == strName)
+                    if (processes[i].ProcessName.ToLower() == strName)
                     {
                         // Only the first matching process is killed; others with the same name
                         // keep running.
