@@ -12,7 +12,7 @@ namespace SoftWareUpdatorApp {
         {
             try {
                 Thread.Sleep(1000);
-                string temp=string.Empty;
+                string sMessage=string.Empty;
                 var builder = new ConfigurationBuilder().SetBasePath(Directory.GetCurrentDirectory()).AddJsonFile("appsettings.json");
                 IConfigurationRoot configuration = builder.Build();
                 // Convert.ToBoolean treats a missing key (null) as false, but throws
@@ -24,15 +24,15 @@ namespace SoftWareUpdatorApp {
                 // The handler is registered before Init so that messages raised during Init and
                 // VersionUpdate reach the console and log.
                 SoftWareVersionUpdateLogic.GetInstance().RegisterMessageProccessEvents(new SoftUpdateMessageProccessEventsHandler(OnMessageProccess),null);
-                // Init and VersionUpdate report failure text through the shared temp string, which
+                // Init and VersionUpdate report failure text through the shared sMessage string, which
                 // is printed only when Init returns false.
-                if(SoftWareVersionUpdateLogic.GetInstance().Init(args,baseApiURL,IsDebug,ref temp))
+                if(SoftWareVersionUpdateLogic.GetInstance().Init(args,baseApiURL,IsDebug,ref sMessage))
                 {
-                    SoftWareVersionUpdateLogic.GetInstance().VersionUpdate(ref temp);
+                    SoftWareVersionUpdateLogic.GetInstance().VersionUpdate(ref sMessage);
                 }
                 else
                 {
-                    Console.WriteLine("更新程序初始化失败："+temp);
+                    Console.WriteLine("更新程序初始化失败："+sMessage);
                 }
             }
             catch(Exception ex)
@@ -46,30 +46,30 @@ namespace SoftWareUpdatorApp {
         static void OnMessageProccess(object sender,SoftUpdateMessageProccessEvents e)
         {
             string path = AppContext.BaseDirectory;
-            // Message types other than 0x01, 0x02, 0x03 and 0xff are ignored.
+            // Message types other than TotalSteps, OnGoing, Compelete and Error are ignored.
             switch(e.GetMsgType())
             {
-                case 0x01:
+                case SoftUpdateMessageProccessEvents.TotalSteps:
                     // Log files are only written in debug mode, one per day, named from the
                     // current date, for example log2024-05-01.txt.
                     if(IsDebug)
                       Log.WriteLog(path + "\\logs", "log" + DateTime.Now.ToString("yyyy-MM-dd") + ".txt", "SoftIssueMessage----TotalSteps:" + e.GetMsgObject().ToString());
                     Console.WriteLine("SoftWareVersionUpdateLogic----TotalSteps:"+e.GetMsgObject().ToString());
                     break;
-                case 0x02:
-                    // For type 0x02 the message object is cast to StepItem; any other payload
+                case SoftUpdateMessageProccessEvents.OnGoing:
+                    // For OnGoing the message object is cast to StepItem; any other payload
                     // throws InvalidCastException inside the handler.
-                    SoftUpdateMessageProccessEvents.StepItem temp=(SoftUpdateMessageProccessEvents.StepItem)e.GetMsgObject();
+                    SoftUpdateMessageProccessEvents.StepItem item=(SoftUpdateMessageProccessEvents.StepItem)e.GetMsgObject();
                     if(IsDebug)
-                       Log.WriteLog(path + "\\logs", "log" + DateTime.Now.ToString("yyyy-MM-dd") + ".txt", "SoftIssueMessage----OnGoing:" + temp.Step.ToString()+" "+temp.Message);
-                    Console.WriteLine("SoftWareVersionUpdateLogic----OnGoing:"+temp.Step.ToString()+" "+temp.Message);
+                       Log.WriteLog(path + "\\logs", "log" + DateTime.Now.ToString("yyyy-MM-dd") + ".txt", "SoftIssueMessage----OnGoing:" + item.Step.ToString()+" "+item.Message);
+                    Console.WriteLine("SoftWareVersionUpdateLogic----OnGoing:"+item.Step.ToString()+" "+item.Message);
                     break;
-                case 0x03:
+                case SoftUpdateMessageProccessEvents.Compelete:
                     if(IsDebug)
                        Log.WriteLog(path + "\\logs", "log" + DateTime.Now.ToString("yyyy-MM-dd") + ".txt", "SoftIssueMessage----Compelete:" + e.GetMsgObject().ToString());
                     Console.WriteLine("SoftWareVersionUpdateLogic----Compelete:"+e.GetMsgObject().ToString());
                     break;
-                case 0xff:
+                case SoftUpdateMessageProccessEvents.Error:
                     if(IsDebug)
                         Log.WriteLog(path + "\\logs", "log" + DateTime.Now.ToString("yyyy-MM-dd") + ".txt", "SoftIssueMessage----Error:" + e.GetMsgObject().ToString());
                     Console.WriteLine("SoftWareVersionUpdateLogic----Error:"+e.GetMsgObject().ToString());
