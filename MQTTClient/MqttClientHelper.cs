@@ -237,12 +237,12 @@ namespace MQTTClient
         /// <summary>
         /// 使用TLS的版本
         /// </summary>
-        MqttSslProtocols _ells;
+        MqttSslProtocols _SslProtocol;
 
         /// <summary>
         /// MQTT采用使用的协议
         /// </summary>
-        MqttProtocolVersion _mqv = MqttProtocolVersion.Version_3_1;
+        MqttProtocolVersion _ProtocolVersion = MqttProtocolVersion.Version_3_1;
 
         /// <summary>
         /// 标识是否采用使用安全链接
@@ -276,17 +276,17 @@ namespace MQTTClient
                     this._BrokerPort = 0;
                     this._MsgDataType = type;
 
-                    var ells = MqttSslProtocols.None;
-                    var mqv = MqttProtocolVersion.Version_3_1;
+                    var sslProtocol = MqttSslProtocols.None;
+                    var protocolVersion = MqttProtocolVersion.Version_3_1;
 
                     if (nTLsvType == 0x04)
                     {
-                        ells = MqttSslProtocols.TLSv1_2;
+                        sslProtocol = MqttSslProtocols.TLSv1_2;
                     }
 
                     if (nTLsvType == 0x0)
                     {
-                        ells = MqttSslProtocols.None;
+                        sslProtocol = MqttSslProtocols.None;
                     }
 
 
@@ -302,10 +302,10 @@ namespace MQTTClient
                         return false;
                     }
 
-                    mqv = (MqttProtocolVersion) (nMQttType + 3);
+                    protocolVersion = (MqttProtocolVersion) (nMQttType + 3);
 
-                    _ells = ells;
-                    _mqv = mqv;
+                    _SslProtocol = sslProtocol;
+                    _ProtocolVersion = protocolVersion;
 
                     _bSSL = bSSL;
 
@@ -321,14 +321,14 @@ namespace MQTTClient
                         if (IsIP4(sBroker))
                         {
                             IPAddress objBrokerIp = IPAddress.Parse(sBroker);
-                            _Client = new MqttClient(objBrokerIp, nPort, bSSL, null, null, ells);
+                            _Client = new MqttClient(objBrokerIp, nPort, bSSL, null, null, sslProtocol);
                         }
                         else
                         {
-                            _Client = new MqttClient(sBroker, nPort, bSSL, null, null, ells);
+                            _Client = new MqttClient(sBroker, nPort, bSSL, null, null, sslProtocol);
                         }
 
-                        _Client.ProtocolVersion = mqv;
+                        _Client.ProtocolVersion = protocolVersion;
 
                         //消息接收完事件 
                         _Client.MqttMsgPublishReceived += client_MqttMsgPublishReceived;
@@ -480,14 +480,14 @@ namespace MQTTClient
         /// <summary>
         /// 连接服务器
         /// </summary>
-        /// <param name="sClentID">客户端ID</param>
+        /// <param name="sClientID">客户端ID</param>
         /// <param name="sUserName">认证用户</param>
         /// <param name="sPassword">认证密码</param>
         /// <param name="bCleanSession">是否断开重连后才处理消息</param>
         /// <param name="nALiveTime">活性设置</param>
         /// <param name="sMessage"></param>
         /// <returns></returns>
-        public bool Connect(string sClentID, string sUserName, string sPassword, bool bCleanSession, UInt16 nALiveTime,
+        public bool Connect(string sClientID, string sUserName, string sPassword, bool bCleanSession, UInt16 nALiveTime,
             ref string sMessage)
         {
             try
@@ -501,10 +501,10 @@ namespace MQTTClient
                     }
                     else
                     {
-                        _ConnectCode = _Client.Connect(sClentID, sUserName, sPassword, bCleanSession, nALiveTime);
+                        _ConnectCode = _Client.Connect(sClientID, sUserName, sPassword, bCleanSession, nALiveTime);
                         _ALiveTime = nALiveTime;
                         _CleanSession = bCleanSession;
-                        _Author.ClientID = sClentID;
+                        _Author.ClientID = sClientID;
                         _Author.Username = sUserName;
                         _Author.Password = sPassword;
                     }
@@ -656,11 +656,11 @@ namespace MQTTClient
         {
             try
             {
-                object objOutPuntResult = System.Text.Encoding.UTF8.GetString(e.Message);
+                object objOutputResult = System.Text.Encoding.UTF8.GetString(e.Message);
                 MqttContract.MessageProccessEvents objProccessEvents = new MqttContract.MessageProccessEvents(
                     new MqttContract.MessageObject<TData>
                     {
-                        Data = (TData) objOutPuntResult,
+                        Data = (TData) objOutputResult,
                         DataType = _MsgDataType,
                         NetHandle = sender,
                         Topic = e.Topic
@@ -765,14 +765,14 @@ namespace MQTTClient
                             if (IsIP4(_BrokerName))
                             {
                                 IPAddress objBrokerIp = IPAddress.Parse(_BrokerName);
-                                _Client = new MqttClient(objBrokerIp, _BrokerPort, _bSSL, null, null, _ells);
+                                _Client = new MqttClient(objBrokerIp, _BrokerPort, _bSSL, null, null, _SslProtocol);
                             }
                             else
                             {
-                                _Client = new MqttClient(_BrokerName, _BrokerPort, _bSSL, null, null, _ells);
+                                _Client = new MqttClient(_BrokerName, _BrokerPort, _bSSL, null, null, _SslProtocol);
                             }
 
-                            _Client.ProtocolVersion = _mqv;
+                            _Client.ProtocolVersion = _ProtocolVersion;
                             _Client.MqttMsgPublishReceived += client_MqttMsgPublishReceived;
                             _Client.MqttMsgSubscribed += client_MqttMsgSubscribed;
                             _Client.MqttMsgUnsubscribed += client_MqttMsgUnsubscribed;
