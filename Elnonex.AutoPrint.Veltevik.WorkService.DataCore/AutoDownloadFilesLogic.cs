@@ -38,7 +38,7 @@ namespace Elnonex.AutoPrint.Veltevik.WorkService.DataCore
             return m_obj;
         }
 
-        public bool Init(string sOrgIDBase64, string sSaveFileRootPath, string sBaseApiURI, bool bDegbug, ref string sMessage)
+        public bool Init(string sOrgIDBase64, string sSaveFileRootPath, string sBaseApiURI, bool bDebug, ref string sMessage)
         {
             try
             {
@@ -81,7 +81,7 @@ namespace Elnonex.AutoPrint.Veltevik.WorkService.DataCore
                 BaseApiURI = sBaseApiURI;
 
                 //调试标志
-                _IsDebug = bDegbug;
+                _IsDebug = bDebug;
             }
             catch (Exception ex)
             {
