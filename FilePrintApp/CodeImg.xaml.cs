@@ -53,7 +53,7 @@ namespace FilePrintApp
 
                 // Data is decrypted before encoding. 250x250 matches the Image element size in the
                 // XAML.
-                imgCode.Source = QRCodeHelper.Generate4(result.Data.Decrypt(), 250, 250);
+                imgCode.Source = QRCodeHelper.GenerateImageSource(result.Data.Decrypt(), 250, 250);
                 return;
             }
             MessageBox.Show(result?.Message, "操作提示", MessageBoxButton.OK, MessageBoxImage.Information);

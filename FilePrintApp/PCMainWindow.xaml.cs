@@ -31,7 +31,7 @@ namespace FilePrintApp
 		private WindowState ws;
 		private WindowState wsl;
 
-		string mmLock = "http://help.example/veltevik/help.html#dlsm";
+		string mLink = "http://help.example/veltevik/help.html#dlsm";
 		private System.Windows.Forms.NotifyIcon notifyIcon;//声明托盘对象
 
 		public PCMainWindow()
@@ -63,13 +63,13 @@ namespace FilePrintApp
 			// DesktopNotes is split on '>': the part before it goes to lblFWRX and the part after
 			// it, if any, to lblMainText. It stays null when the notes could not be fetched, and
 			// the labels then keep their text.
-			string[] strSplite = ConfigHelper.DesktopNotes?.Split('>');
-			if (strSplite != null)
+			string[] strSplit = ConfigHelper.DesktopNotes?.Split('>');
+			if (strSplit != null)
 			{
-				lblFWRX.Content = strSplite[0];
-				if (strSplite.Length > 1)
+				lblFWRX.Content = strSplit[0];
+				if (strSplit.Length > 1)
 				{
-					lblMainText.Content = strSplite[1];
+					lblMainText.Content = strSplit[1];
 				}
 			}
 		}
@@ -468,7 +468,7 @@ namespace FilePrintApp
 		{
 			try
 			{
-				System.Diagnostics.Process.Start("explorer.exe", mmLock);
+				System.Diagnostics.Process.Start("explorer.exe", mLink);
 			}
 			catch (Exception ex)
 			{
@@ -527,9 +527,9 @@ namespace FilePrintApp
 			Refreshdata.Click += new EventHandler(RefreshData_Click);
 			System.Windows.Forms.ToolStripMenuItem exitItem = new System.Windows.Forms.ToolStripMenuItem("退出");
 			exitItem.Click += new EventHandler(Exit_Click);
-			System.Windows.Forms.ToolStripMenuItem[] childen = new System.Windows.Forms.ToolStripMenuItem[] { sizemax,Refreshdata, exitItem };
+			System.Windows.Forms.ToolStripMenuItem[] children = new System.Windows.Forms.ToolStripMenuItem[] { sizemax,Refreshdata, exitItem };
 			System.Windows.Forms.ContextMenuStrip cms = new System.Windows.Forms.ContextMenuStrip();
-			cms.Items.AddRange(childen);
+			cms.Items.AddRange(children);
 			notifyIcon.ContextMenuStrip = cms;
 		}
 		private void NotifyIcon_MouseDoubleClick(object sender, System.Windows.Forms.MouseEventArgs e)

@@ -76,12 +76,12 @@ namespace FilePrintApp
             {
                 if (isWX)
                 {
-                    var wxQR = QRCodeHelper.Generate5(AESHelper.Decrypt(result.Data), 300, 300, Properties.Resources.Logo);
+                    var wxQR = QRCodeHelper.GenerateBitmapWithLogo(AESHelper.Decrypt(result.Data), 300, 300, Properties.Resources.Logo);
                     imgWX.Source = Imaging.CreateBitmapSourceFromHBitmap(wxQR.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
                 }
                 else
                 {
-                    var qr = QRCodeHelper.Generate5(AESHelper.Decrypt(result.Data), 300, 300, Properties.Resources.Logo);
+                    var qr = QRCodeHelper.GenerateBitmapWithLogo(AESHelper.Decrypt(result.Data), 300, 300, Properties.Resources.Logo);
                     imgDD.Source = Imaging.CreateBitmapSourceFromHBitmap(qr.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
                 }
             }

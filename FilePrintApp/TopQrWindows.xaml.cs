@@ -51,8 +51,8 @@ namespace FilePrintApp
             this.lblHead.Content = string.Format("{0}二维码", user.OrgInfoName);
             this.lblPh.Content = string.Format("客服电话:{0}", user.Phone);
             this.lblHead.Content = user.OrgInfoName;
-            this.imgWX.Source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(QRCodeHelper.Generate5(ConfigHelper.WXQr, 300, 300, Properties.Resources.Logo).GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
-            this.imgDD.Source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(QRCodeHelper.Generate5(ConfigHelper.DDQr, 300, 300, Properties.Resources.Logo).GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            this.imgWX.Source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(QRCodeHelper.GenerateBitmapWithLogo(ConfigHelper.WXQr, 300, 300, Properties.Resources.Logo).GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            this.imgDD.Source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(QRCodeHelper.GenerateBitmapWithLogo(ConfigHelper.DDQr, 300, 300, Properties.Resources.Logo).GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
         }
 
         /// <summary>
@@ -103,7 +103,7 @@ namespace FilePrintApp
 
         private void menInfo_Click(object sender, RoutedEventArgs e)
         {
-            CombinImage3();
+            CombineImage();
         }
 
         /// <summary>
@@ -112,25 +112,25 @@ namespace FilePrintApp
         /// (1260,630), each 300x300. The name is drawn 60 px above the codes, and the phone is
         /// drawn at y=950, just below them.
         /// </summary>
-        private void CombinImage3()
+        private void CombineImage()
         {
-            System.Drawing.Image image3 = Properties.Resources.bg;
-            System.Drawing.Image image4 = QRCodeHelper.Generate5(ConfigHelper.WXQr, 300, 300, Properties.Resources.WX);
-            System.Drawing.Image image5 = QRCodeHelper.Generate5(ConfigHelper.DDQr, 300, 300, Properties.Resources.DD);
-            System.Drawing.Graphics graphics3 = System.Drawing.Graphics.FromImage(image3);
-            graphics3.DrawImage(image3, 0, 0, image3.Width, image3.Height);
-            graphics3.DrawImage(image4, image3.Width - 320-10, image3.Height - 450, 300, 300);
-            graphics3.DrawImage(image5, image3.Width - 650-10, image3.Height - 450, 300, 300);
+            System.Drawing.Image bgImage = Properties.Resources.bg;
+            System.Drawing.Image wxImage = QRCodeHelper.GenerateBitmapWithLogo(ConfigHelper.WXQr, 300, 300, Properties.Resources.WX);
+            System.Drawing.Image ddImage = QRCodeHelper.GenerateBitmapWithLogo(ConfigHelper.DDQr, 300, 300, Properties.Resources.DD);
+            System.Drawing.Graphics graphics = System.Drawing.Graphics.FromImage(bgImage);
+            graphics.DrawImage(bgImage, 0, 0, bgImage.Width, bgImage.Height);
+            graphics.DrawImage(wxImage, bgImage.Width - 320-10, bgImage.Height - 450, 300, 300);
+            graphics.DrawImage(ddImage, bgImage.Width - 650-10, bgImage.Height - 450, 300, 300);
             // Needs the label text set by Init; the parameterless constructor leaves these labels
             // without content.
-            graphics3.DrawString(this.lblHead.Content.ToString(), drawFont, drawBrush, image3.Width - 650-10, image3.Height - 510);
-            graphics3.DrawString(this.lblPh.Content.ToString(), drawFont, drawBrush, image3.Width - 650-10, image3.Height - 130);
-            graphics3.Dispose();
-            image4.Dispose();
-            image5.Dispose();
+            graphics.DrawString(this.lblHead.Content.ToString(), drawFont, drawBrush, bgImage.Width - 650-10, bgImage.Height - 510);
+            graphics.DrawString(this.lblPh.Content.ToString(), drawFont, drawBrush, bgImage.Width - 650-10, bgImage.Height - 130);
+            graphics.Dispose();
+            wxImage.Dispose();
+            ddImage.Dispose();
             GC.Collect();
-            image3.Save(System.IO.Path.Combine(ConfigHelper.DownLoadImage, "Desktop.jpeg"));
-            image3.Dispose();
+            bgImage.Save(System.IO.Path.Combine(ConfigHelper.DownLoadImage, "Desktop.jpeg"));
+            bgImage.Dispose();
             Win32Helper.SetWallPaper(ConfigHelper.DesktopImage, Win32Helper.Style.Fill);
         }
     }

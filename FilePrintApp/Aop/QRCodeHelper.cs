@@ -15,7 +15,7 @@ namespace FilePrintApp.Aop
         /// <summary>
         /// WPF 图片
         /// </summary>
-        public static ImageSource Generate4(string sText, int nWidth, int nHeight)
+        public static ImageSource GenerateImageSource(string sText, int nWidth, int nHeight)
         {
             using (QRCodeGenerator generator = new QRCodeGenerator())
             using (QRCodeData data = generator.CreateQrCode(sText, QRCodeGenerator.ECCLevel.M))
@@ -34,7 +34,7 @@ namespace FilePrintApp.Aop
         /// <summary>
         /// 中间带图标的二维码，缩放为 nWidth x nHeight
         /// </summary>
-        public static Bitmap Generate5(string sText, int nWidth, int nHeight, Bitmap logo)
+        public static Bitmap GenerateBitmapWithLogo(string sText, int nWidth, int nHeight, Bitmap logo)
         {
             using (QRCodeGenerator generator = new QRCodeGenerator())
             using (QRCodeData data = generator.CreateQrCode(sText, QRCodeGenerator.ECCLevel.H))

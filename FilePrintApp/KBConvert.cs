@@ -7,7 +7,7 @@ namespace FilePrintApp
     /// Formats an int byte count in powers of 1024. For example, 1000 gives "1000B" and 3145728
     /// gives "3.00MB".
     /// </summary>
-    public class KBConvort : IValueConverter
+    public class KBConvert : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
