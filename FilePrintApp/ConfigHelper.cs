@@ -97,7 +97,7 @@ namespace FilePrintApp
         {
             // A missing name yields an empty string rather than null.
             if (ConfigurationManager.ConnectionStrings[connectionName] != null)
-                return ConfigurationManager.ConnectionStrings[connectionName].ConnectionString.ToString();
+                return ConfigurationManager.ConnectionStrings[connectionName].ConnectionString;
             return "";
         }
         /// <summary>

@@ -64,13 +64,13 @@ namespace FilePrintApp
             user = _user;
             if (!string.IsNullOrEmpty(user.OrgInfoName))
             {
-                this.Title = string.Format("光速传文");
+                this.Title = "光速传文";
                 lblHead.Content = string.Format("{0}·光速传文", user.OrgInfoName);
                 miHead.Header = string.Format("欢迎您:{0}", user.OrgInfoName.Trim());
             }
             else
             {
-                this.Title = string.Format("光速传文");
+                this.Title = "光速传文";
             }
             // Loads first, so the subscription below appends pushed files to a list that is
             // already filled.
@@ -220,8 +220,7 @@ namespace FilePrintApp
                     DataGridRow row = (DataGridRow)this.dgTP.ItemContainerGenerator.ContainerFromIndex(i);
                     // The checkbox Tag holds FilePath, which for cloud rows is the file Id.
                     CheckBox chkTP = (CheckBox)this.dgTP.Columns[1].GetCellContent(row);
-                    var flag = chkTP.IsChecked;
-                    if (flag.Value)
+                    if (chkTP.IsChecked.Value)
                     {
                         ids.Add(chkTP.Tag.ToString());
                     }
@@ -271,8 +270,7 @@ namespace FilePrintApp
                 {
                     DataGridRow row = (DataGridRow)this.dgDo.ItemContainerGenerator.ContainerFromIndex(i);
                     CheckBox chk = (CheckBox)dgDo.Columns[0].GetCellContent(row);
-                    var flag = chk.IsChecked;
-                    if (flag.Value)
+                    if (chk.IsChecked.Value)
                     {
                         paths.Add(chk.Tag.ToString());
                     }

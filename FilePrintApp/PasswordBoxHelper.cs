@@ -63,7 +63,7 @@ namespace FilePrintApp
 
             // When the change came from the user typing, the box already holds the value, and
             // writing it back would move the caret to the start.
-            if (!(bool)GetIsUpdating(passwordBox))
+            if (!GetIsUpdating(passwordBox))
             {
                 passwordBox.Password = (string)e.NewValue;
             }

@@ -81,7 +81,7 @@ namespace FilePrintApp
             //发动短信表示
             int waitTime = 120; //等待时间，以秒为单位 
             TextBlock getCheckWord = sender as TextBlock;
-            string defaultText = getCheckWord.Text.ToString();
+            string defaultText = getCheckWord.Text;
             getCheckWord.IsEnabled = false;
             // Counts 119 down to 0, one second per step, so the link is disabled for about two
             // minutes; awaiting Task.Delay keeps the UI responsive.

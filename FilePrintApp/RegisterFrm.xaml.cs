@@ -110,7 +110,7 @@ namespace FilePrintApp
             //发动短信表示
             int waitTime = 120; //等待时间，以秒为单位 
             var getCheckWord = sender as TextBlock;
-            string defaultText = getCheckWord.Text.ToString();
+            string defaultText = getCheckWord.Text;
             getCheckWord.IsEnabled = false;
             for (int i = waitTime - 1; i >= 0; i--)
             {

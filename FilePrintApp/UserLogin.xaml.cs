@@ -538,7 +538,7 @@ namespace FilePrintApp
                 var r = ClientHelp.TryPostAsync(s, requestBody);
                 #endregion
 
-                var t = r.Result.ToString();
+                var t = r.Result;
                 ApiResult<string> res = JsonHelper.ToObject<ApiResult<string>>(t);
                 if (res != null && res.Code == 0)
                 {

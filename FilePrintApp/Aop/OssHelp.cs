@@ -37,7 +37,7 @@ namespace FilePrintApp.Aop
         /// <summary>
         /// 订阅开关
         /// </summary>
-        public static bool Loak = true;
+        public static bool SubscribeEnabled = true;
         /// <summary>
         /// 加载配置
         /// </summary>
@@ -138,8 +138,8 @@ namespace FilePrintApp.Aop
         /// </summary>
         public static void Subscribe(CurrentUser user, int nTimes = 3)
         {
-            // Loak set to false turns subscription off entirely.
-            if (!Loak)
+            // SubscribeEnabled set to false turns subscription off entirely.
+            if (!SubscribeEnabled)
             {
                 return;
             }
@@ -186,11 +186,10 @@ namespace FilePrintApp.Aop
         private static bool SubscribeUpLoad(CurrentUser user)
         {
             string message = string.Empty;
-            string sTopicsName = string.Empty;
             string sClientID = "PC_" + user.OrgInfoId;
             // Topic is "Org" plus the id with hyphens removed, then "/OSSFile.UpLoad"; the client
             // id keeps the hyphens.
-            sTopicsName = "Org" + user.OrgInfoId.Replace("-", "") + "/" + "OSSFile.UpLoad";
+            string sTopicsName = "Org" + user.OrgInfoId.Replace("-", "") + "/" + "OSSFile.UpLoad";
             // A topic the server already reports as subscribed counts as success and is not added
             // again.
             if (!IsSubscribeVaild(sTopicsName, ref message))
@@ -208,7 +207,7 @@ namespace FilePrintApp.Aop
                 string sResult = AddSubscribe(sTopicsName, sClientID, ref message);
                 // AddSubscribe returns an empty string on any failure, so only a non-empty reply
                 // means success.
-                return string.IsNullOrEmpty(sResult) ? false : true;
+                return !string.IsNullOrEmpty(sResult);
             }
             return false;
         }
@@ -220,9 +219,8 @@ namespace FilePrintApp.Aop
         private static bool SubscribeDelete(CurrentUser user)
         {
             string message = string.Empty;
-            string sTopicsName = string.Empty;
             string sClientID = "PC_" + user.OrgInfoId;
-            sTopicsName = "Org" + user.OrgInfoId.Replace("-", "") + "/" + "OSSFile.Delete";
+            string sTopicsName = "Org" + user.OrgInfoId.Replace("-", "") + "/" + "OSSFile.Delete";
             if (!IsSubscribeVaild(sTopicsName, ref message))
             {
                 // Same flow as the upload topic, with the delete handler.
@@ -234,7 +232,7 @@ namespace FilePrintApp.Aop
             if (!string.IsNullOrEmpty(sTopicsName))
             {
                string sResult=  AddSubscribe(sTopicsName, sClientID, ref message);
-                return string.IsNullOrEmpty(sResult) ?false:true;
+                return !string.IsNullOrEmpty(sResult);
             }
             return false;
         }
