@@ -66,7 +66,7 @@ namespace FilePrintApp
         /// </summary>
         private static string mGuid = "";
         /// <summary>
-        /// Marker searched in the QR page to cut out the polling path into url1.
+        /// Marker searched in the QR page to cut out the polling path into mPollUrl.
         /// </summary>
         private string wxStr = "/connect/l/qrconnect?uuid=";
         readonly string sHtmlGet = "https://lp.open.weixin.qq.com/";
@@ -74,7 +74,7 @@ namespace FilePrintApp
         /// Polling path; GetImageUrl replaces it per QR code and the polling loop appends
         /// "&amp;last=" to it.
         /// </summary>
-        string url1 = "connect/qrconnect";
+        string mPollUrl = "connect/qrconnect";
 
         string mLink = "http://www.help-portal.example/veltevik/help.html#dlsm";
 
@@ -171,14 +171,14 @@ namespace FilePrintApp
         /// true shows the QR view and false shows the account view; the two groups are always set
         /// opposite.
         /// </summary>
-        private void InitVisibility(Boolean b)
+        private void InitVisibility(Boolean bQrView)
         {
-            imgQrCode.Visibility = b == true ? Visibility.Visible : Visibility.Hidden;
-            lblZHDL.Visibility = b == true ? Visibility.Visible : Visibility.Hidden;
-            lblWXSS.Visibility = b == true ? Visibility.Visible : Visibility.Hidden;
+            imgQrCode.Visibility = bQrView == true ? Visibility.Visible : Visibility.Hidden;
+            lblZHDL.Visibility = bQrView == true ? Visibility.Visible : Visibility.Hidden;
+            lblWXSS.Visibility = bQrView == true ? Visibility.Visible : Visibility.Hidden;
 
-            lblTitle.Visibility = b == true ? Visibility.Hidden : Visibility.Visible;
-            BQrCode.Visibility = b == true ? Visibility.Hidden : Visibility.Visible;
+            lblTitle.Visibility = bQrView == true ? Visibility.Hidden : Visibility.Visible;
+            BQrCode.Visibility = bQrView == true ? Visibility.Hidden : Visibility.Visible;
         }
 
         /// <summary>
@@ -267,26 +267,26 @@ namespace FilePrintApp
         /// </summary>
         private void ShowMainFrm(SignResult sign)
         {
-            bool b = false;
+            bool bComplete = false;
             if (null == sign.User)
             {
-                b = false;
+                bComplete = false;
             }
             else if (string.IsNullOrEmpty(sign.User.UnionID) ||
                      string.IsNullOrEmpty(sign.User.OrgInfoId))
             {
-                b = false;
+                bComplete = false;
             }
             else
             {
-                b = true;
+                bComplete = true;
             }
-            if (b == false)
+            if (bComplete == false)
             {
                 RegisterFrm frm = new RegisterFrm(sign.User);
                 frm.ShowDialog();
-                b = frm.DialogResult.Value;
-                if (b == false)
+                bComplete = frm.DialogResult.Value;
+                if (bComplete == false)
                 {
                     lblZHDL_MouseLeftButtonDown(null, null);
                     Dispatcher.Invoke(() =>
@@ -298,7 +298,7 @@ namespace FilePrintApp
                     return;
                 }
             }
-            if (b)
+            if (bComplete)
             {
                 // The token is stored before the main window is constructed.
                 ConfigHelper.Token = sign.Token;
@@ -345,13 +345,13 @@ namespace FilePrintApp
         /// </summary>
         private void InitNotes()
         {
-            String p = "api/Base/GetPCFootNotesQSY";
+            String sUrl = "api/Base/GetPCFootNotesQSY";
 
-            var res = ClientHelp.TryPostAsync(p, "");
-            ApiResult<string> r = JsonHelper.ToObject<ApiResult<string>>(res.Result);
-            if (r != null && r.Code == 0)
+            var res = ClientHelp.TryPostAsync(sUrl, "");
+            ApiResult<string> result = JsonHelper.ToObject<ApiResult<string>>(res.Result);
+            if (result != null && result.Code == 0)
             {
-                ConfigHelper.DesktopNotes = r.Data;
+                ConfigHelper.DesktopNotes = result.Data;
             }
         }
 
@@ -389,24 +389,24 @@ namespace FilePrintApp
         private delegate void WorkDelegate();
         private delegate void ShowMain(SignResult sign);
         /// <summary>
-        /// Worker thread. It polls url1 until a status ends the loop or another thread sets mLock
+        /// Worker thread. It polls mPollUrl until a status ends the loop or another thread sets mLock
         /// to 0.
         /// </summary>
         private void GetLoginInfo()
         {
             #region 1.获取参数
-            bool b = false;
+            bool bGotCode = false;
             string code = "";
-            string t = url1;
-            string s = "";
+            string sBaseUrl = mPollUrl;
+            string sStatus = "";
             // mGuid is renewed for each QR code, so a task left from an earlier code stops without
-            // touching url1 or asking for another code.
+            // touching mPollUrl or asking for another code.
             string guid = mGuid;
             while (mLock > 0 && guid == mGuid)
             {
-                var r = ClientHelp.TryGetHTMLAsync(sHtmlGet, url1);
-                r.Wait();
-                string result = r.Result;
+                var htmlTask = ClientHelp.TryGetHTMLAsync(sHtmlGet, mPollUrl);
+                htmlTask.Wait();
+                string result = htmlTask.Result;
                 if (guid != mGuid)
                 {
                     break;
@@ -416,48 +416,48 @@ namespace FilePrintApp
                 // Status is the text after "=" in the first ";" segment: "a=404;b" gives "404". A
                 // first segment without "=" gives an empty status, so polling goes on.
                 string[] status = result.Split(";")[0].Split("=");
-                s = status.Length > 1 ? status[1] : "";
+                sStatus = status.Length > 1 ? status[1] : "";
 
-                if (0 <= s.IndexOf("405"))
+                if (0 <= sStatus.IndexOf("405"))
                 {
-                    int p = result.IndexOf("window.wx_code=");
-                    int c = "window.wx_code=".Length;
+                    int nPos = result.IndexOf("window.wx_code=");
+                    int nLen = "window.wx_code=".Length;
                     // Takes everything after the marker and drops quotes and semicolons:
                     // "window.wx_code='abc';" gives "abc".
-                    code = result.Substring(p + c, result.Length - p - c).Replace("'", "").Replace(";", "");
-                    b = true;
+                    code = result.Substring(nPos + nLen, result.Length - nPos - nLen).Replace("'", "").Replace(";", "");
+                    bGotCode = true;
                     break;
                 }
-                else if (0 <= s.IndexOf("402") || 0 <= s.IndexOf("500"))
+                else if (0 <= sStatus.IndexOf("402") || 0 <= sStatus.IndexOf("500"))
                 {
-                    b = false;
+                    bGotCode = false;
                     break;
                 }
-                else if (0 <= s.IndexOf("404"))
+                else if (0 <= sStatus.IndexOf("404"))
                 {
-                    // t holds the path from when polling began, so "&last=" replaces the previous
+                    // sBaseUrl holds the path from when polling began, so "&last=" replaces the previous
                     // value instead of accumulating.
-                    url1 = t + "&last=" + s;
+                    mPollUrl = sBaseUrl + "&last=" + sStatus;
                     Thread.Sleep(100);
                 }
-                else if (0 <= s.IndexOf("403"))
+                else if (0 <= sStatus.IndexOf("403"))
                 {
-                    url1 = t + "&last=" + s;
+                    mPollUrl = sBaseUrl + "&last=" + sStatus;
                     Thread.Sleep(2000);
                 }
-                else if (0 <= s.IndexOf("408"))
+                else if (0 <= sStatus.IndexOf("408"))
                 {
-                    url1 = t;
+                    mPollUrl = sBaseUrl;
                     Thread.Sleep(2000);
                 }
-                else if (s == "")
+                else if (sStatus == "")
                 {
-                    url1 = t;
+                    mPollUrl = sBaseUrl;
                     Thread.Sleep(100);
                 }
             }
             #endregion
-            if (b)
+            if (bGotCode)
             {
                 Dispatcher.Invoke(() =>
                 {
@@ -467,12 +467,12 @@ namespace FilePrintApp
                 });
 
                 #region 2.上传参数 HttpContent
-                string p = "api/Base/WeChatCodeLoginCallBack";
+                string sUrl = "api/Base/WeChatCodeLoginCallBack";
                 Dictionary<string, string> requestBody = new Dictionary<string, string>();
                 requestBody.Add("code", code);
                 // Echoing mGuid ties this callback to the QR code it was issued for.
                 requestBody.Add("state", mGuid);
-                var resCode = ClientHelp.TryGetHTMLAsync(p, requestBody);
+                var resCode = ClientHelp.TryGetHTMLAsync(sUrl, requestBody);
 
                 Trace.WriteLine(resCode.Result);
                 #endregion
@@ -530,16 +530,15 @@ namespace FilePrintApp
             if (imgQrCode.Visibility == Visibility.Visible)
             {
                 #region 1.获取参数
-                string s = "api/Base/GetWeChatCodeLoginConnectString";
+                string sUrl = "api/Base/GetWeChatCodeLoginConnectString";
                 mGuid = Guid.NewGuid().ToString("N");
                 Dictionary<string, string> requestBody = new Dictionary<string, string>();
                 requestBody.Add("sState", mGuid);
 
-                var r = ClientHelp.TryPostAsync(s, requestBody);
+                var task = ClientHelp.TryPostAsync(sUrl, requestBody);
                 #endregion
 
-                var t = r.Result;
-                ApiResult<string> res = JsonHelper.ToObject<ApiResult<string>>(t);
+                ApiResult<string> res = JsonHelper.ToObject<ApiResult<string>>(task.Result);
                 if (res != null && res.Code == 0)
                 {
                     // This must come before the polling task starts, since the loop exits at 0.
@@ -568,7 +567,7 @@ namespace FilePrintApp
         }
         
         /// <summary>
-        /// Fetches without cookies or proxy, and a non-success status throws. It also sets url1 to
+        /// Fetches without cookies or proxy, and a non-success status throws. It also sets mPollUrl to
         /// the text from wxStr up to the next double quote: a page holding
         /// "/connect/l/qrconnect?uuid=abc" yields that path. A page without an img tag or the
         /// marker throws.
@@ -592,7 +591,7 @@ namespace FilePrintApp
 
             String[] urllist = GetHtmlImageUrlList(htmlCode);
             var start = htmlCode.IndexOf(wxStr);
-            url1 = htmlCode.Substring(start, htmlCode.IndexOf('\"', start) - start);
+            mPollUrl = htmlCode.Substring(start, htmlCode.IndexOf('\"', start) - start);
             return $"https://open.weixin.qq.com{urllist[0]}";
         }
 
@@ -658,7 +657,7 @@ namespace FilePrintApp
         private void lblWJMM_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             ResetPwd wind = new ResetPwd();
-            bool? b = wind.ShowDialog();
+            wind.ShowDialog();
         }
 
         private void imgLook_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
