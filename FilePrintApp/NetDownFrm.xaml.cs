@@ -137,7 +137,7 @@ namespace FilePrintApp
             }
         }
 
-        private bool linkTPFileNameClick(string key, string file)
+        private bool DownFile(string key, string file)
         {
             if (!OssHelp.OssDownFile(key, file))
             {
@@ -197,7 +197,7 @@ namespace FilePrintApp
             if (obj != null)
             {
                 // A failed download shows a warning and the item is not added to the queue.
-                if (linkTPFileNameClick(obj.OssFileObjectKey, OssHelp.DownFileName(obj)))
+                if (DownFile(obj.OssFileObjectKey, OssHelp.DownFileName(obj)))
                 {
                     Add(obj);
                 }

@@ -179,7 +179,7 @@ namespace FilePrintApp
 			var fileObj = JsonHelper.ToObject<T_OssStoreFilesObject>((string)sender);
 			if(fileObj != null)
 			{
-				linkTPFileNameClick(fileObj);
+				DownFile(fileObj);
 				FileDownLoad("");
 			}
 		}
@@ -206,7 +206,7 @@ namespace FilePrintApp
 			}
 		}
 
-		private void linkTPFileNameClick(T_OssStoreFilesObject fileObj)
+		private void DownFile(T_OssStoreFilesObject fileObj)
 		{
 			if(fileObj != null)
 			{
