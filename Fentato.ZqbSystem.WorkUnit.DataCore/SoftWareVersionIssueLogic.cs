@@ -45,7 +45,7 @@ namespace Fentato.ZqbSystem.WorkUnit.DataCore
         //发布文件的描述信息
         private string _sDescription = string.Empty;
         //发布更文件的升级类型
-        private int _UpdateType = 1;
+        private int _UpdateType = (int)EnumUpdateType.OnlyExeUpdate;
         //上传的文件集
         private List<UpdateFiles> _lstUpGradeFiles = new List<UpdateFiles>();
 
